@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// An empty class; it holds no fields or methods.
+/// </summary>
+public class CrisisSystem {
+}

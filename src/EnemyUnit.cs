@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// An empty component with no fields or methods.
+/// </summary>
+public class EnemyUnit:MonoBehaviour {
+}

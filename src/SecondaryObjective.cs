@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to Objective; it exists as a separate type.
+/// </summary>
+public class SecondaryObjective:Objective {
+}
