@@ -5,8 +5,8 @@ public class EndNode : MapNode
 {
 	protected override void HandleTap()
 	{
-		// Undiscovered end nodes ignore taps.
-		if ( nodeState != NodeState.Undiscovered )
+		// Locked end nodes ignore taps.
+		if ( nodeState != NodeState.Locked )
 		{
 			SingletonMonoBehaviour<FlurryManager>.Instance.LogEvent( "Map Screen - End Node Clicked" );
 			ToBeContinuedPopup.Display();
