@@ -23,11 +23,7 @@ public static class Program
 
 	public static int Main(string[] args)
 	{
-		Engine.RegisterScene("TitleScene", TitleScene.Build);
-		Engine.RegisterScene("Overworld", OverworldScene.Build);
-		Engine.RegisterScene("LevelScene", LevelScene.Build);
-		Application.LoadLevel("TitleScene");
-		RunFrames(1);
+		Boot();
 
 		bool echo = Console.IsInputRedirected;
 		string line;
@@ -47,9 +43,21 @@ public static class Program
 	}
 
 	/// <summary>
+	/// Registers the scenes and loads the title, as the player does at launch.
+	/// </summary>
+	public static void Boot()
+	{
+		Engine.RegisterScene("TitleScene", TitleScene.Build);
+		Engine.RegisterScene("Overworld", OverworldScene.Build);
+		Engine.RegisterScene("LevelScene", LevelScene.Build);
+		Application.LoadLevel("TitleScene");
+		RunFrames(1);
+	}
+
+	/// <summary>
 	/// Runs one command; false on quit.
 	/// </summary>
-	static bool Execute(string line)
+	public static bool Execute(string line)
 	{
 		string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
 		string command = words[0].ToLowerInvariant();

@@ -221,6 +221,7 @@ public partial class M3Board : MonoBehaviour
 	/// </summary>
 	public void Layout(Puzzle puzzle)
 	{
+		HideHint();
 		foreach (M3Slot old in slots)
 		{
 			if (old != null)
