@@ -546,6 +546,7 @@ public class SaveData
     public static void ClearSaveFile()
     {
         packageSaveData.Clear();
+        packageSaveData.Add("Master", new PackageSaveData());
         OneTimeDeals.Clear();
         Credits = 0;
         // Goes through the Lives setter, which also saves, before the power-up limits are reset.

@@ -20,6 +20,61 @@ public static class Harness
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9/");
 		Engine.Reset();
 		Debug.muted = true;
+		ForgetSave();
+	}
+
+	/// <summary>
+	/// What a new process would not hold: the save read into memory.
+	/// </summary>
+	static void ForgetSave()
+	{
+		SaveData.packageSaveData.Clear();
+		SaveData.PowerUpsDict.Clear();
+		SaveData.PowerUpsLimitDict.Clear();
+		SaveData.OneTimeDeals.Clear();
+	}
+
+	/// <summary>
+	/// Launches the game as the start does and waits for the title's Play button.
+	/// </summary>
+	public static void Boot()
+	{
+		Program.Boot();
+		Until(() => Active("UI Root/Title/Play"));
+	}
+
+	public static bool Active(string path)
+	{
+		GameObject go = GameObject.Find(path);
+		return go != null && go.activeInHierarchy;
+	}
+
+	public static string Text(string path)
+	{
+		return GameObject.Find(path).GetComponent<UILabel>().text;
+	}
+
+	/// <summary>
+	/// A typed command, as a player gives it to the start.
+	/// </summary>
+	public static void Do(string command)
+	{
+		Assert.NotNull(command);
+		Program.Execute(command);
+	}
+
+	/// <summary>
+	/// Runs frames (paced a little, so the server's answers arrive) until the condition holds.
+	/// </summary>
+	public static void Until(Func<bool> condition, float seconds = 20f)
+	{
+		System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		while (!condition())
+		{
+			Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out");
+			Engine.Frame();
+			System.Threading.Thread.Sleep(1);
+		}
 	}
 
 	/// <summary>
@@ -30,6 +85,7 @@ public static class Harness
 		PlayerPrefs.Save();
 		Engine.Reset();
 		Debug.muted = true;
+		ForgetSave();
 	}
 
 	public static void Press(KeyCode key)
