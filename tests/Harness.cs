@@ -21,6 +21,23 @@ public static class Harness
 		Engine.Reset();
 		Debug.muted = true;
 		ForgetSave();
+		ForgetPlugins();
+	}
+
+	/// <summary>
+	/// The plug-in stand-ins keep what they were asked and their flags (signed in, paid) in
+	/// statics: a new process starts with none.
+	/// </summary>
+	static void ForgetPlugins()
+	{
+		foreach (Type type in typeof(PlayGameServices).Assembly.GetTypes())
+			foreach (System.Reflection.FieldInfo field in type.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+			{
+				if (field.GetValue(null) is System.Collections.IList list)
+					list.Clear();
+				else if (field.FieldType == typeof(bool) && !field.IsLiteral && !field.IsInitOnly)
+					field.SetValue(null, false);
+			}
 	}
 
 	/// <summary>
