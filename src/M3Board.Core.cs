@@ -515,21 +515,33 @@ public partial class M3Board : MonoBehaviour
 
 	/// <summary>
 	/// The board as letters, one row a line, in Puzzle's legend: '_' a hole, '-' a cleared cell
-	/// waiting for the refill. When attach tiles are on, their grid follows after "overlay:".
+	/// waiting for the refill. When attach tiles are on, their grid follows after "overlay:"; a
+	/// hint shown to an idle player follows as "hint: x,y ..." (the piece to move first), and the
+	/// colours of coloured specials as "colours: x,y=c ...".
 	/// </summary>
 	public string Dump()
 	{
 		EnsureLayout();
 		StringBuilder sb = new StringBuilder();
+		StringBuilder colours = new StringBuilder();
 		int width = (int)boardDimensions.x;
 		int height = (int)boardDimensions.y;
 		for (int y = 0; y < height; y++)
 		{
 			for (int x = 0; x < width; x++)
 			{
-				sb.Append(LegendChar(GetSlot(x, y)));
+				M3Slot slot = GetSlot(x, y);
+				sb.Append(LegendChar(slot));
+				if (slot.Active && slot.Type == M3Slot.SlotType.Special && slot.Coloured)
+				{
+					colours.Append(' ').Append(x).Append(',').Append(y).Append('=').Append(BASIC_LETTERS[(int)slot.BasicType]);
+				}
 			}
 			sb.Append('\n');
+		}
+		if (colours.Length > 0)
+		{
+			sb.Append("colours:").Append(colours).Append('\n');
 		}
 		if (BoardOverlayer.Main != null && BoardOverlayer.Main.TileCount > 0)
 		{
@@ -557,8 +569,20 @@ public partial class M3Board : MonoBehaviour
 				sb.Append('\n');
 			}
 		}
+		if (currentHintSlots != null)
+		{
+			sb.Append("hint:");
+			foreach (M3Slot slot in currentHintSlots)
+			{
+				sb.Append(' ').Append(slot.column).Append(',').Append(slot.row);
+			}
+			sb.Append('\n');
+		}
 		return sb.ToString();
 	}
+
+	/// <summary>The letters of the basic types, in BasicSlotType order.</summary>
+	const string BASIC_LETTERS = "arfgwo";
 
 	public static char LegendChar(M3Slot slot)
 	{
@@ -572,15 +596,7 @@ public partial class M3Board : MonoBehaviour
 		}
 		if (slot.Type == M3Slot.SlotType.Basic)
 		{
-			switch (slot.BasicType)
-			{
-				case M3Slot.BasicSlotType.Ammo: return 'a';
-				case M3Slot.BasicSlotType.Armor: return 'r';
-				case M3Slot.BasicSlotType.Food: return 'f';
-				case M3Slot.BasicSlotType.Gas: return 'g';
-				case M3Slot.BasicSlotType.Water: return 'w';
-				default: return 'o';
-			}
+			return BASIC_LETTERS[(int)slot.BasicType];
 		}
 		if (slot.Type == M3Slot.SlotType.Special)
 		{
@@ -666,7 +682,8 @@ public partial class M3Board : MonoBehaviour
 	/// <summary>
 	/// Every line of three or more same-coloured pieces, with lines that share a piece joined into
 	/// one match (L and T shapes). A line of five makes a Super, an L or T a Ghost and a line of
-	/// four a Gold line special, placed on a swapped slot (a or b) when it is in the match.
+	/// four the line special (SpecialType None, which scores as "M4 Line"), placed on a swapped
+	/// slot (a or b) when it is in the match.
 	/// </summary>
 	public BetterList<MatchInfo> CheckForMatches(M3Slot a, M3Slot b)
 	{
@@ -783,12 +800,8 @@ public partial class M3Board : MonoBehaviour
 			{
 				match.specialType = M3Slot.SpecialSlotType.Ghost;
 			}
-			else if (longest == 4)
-			{
-				match.specialType = M3Slot.SpecialSlotType.Gold;
-			}
 			match.shape = horizontal[longestRun] ? M3Slot.Shape.Horizontal : M3Slot.Shape.Vertical;
-			if (match.specialType != M3Slot.SpecialSlotType.None)
+			if (longest >= 4 || (hasHorizontal && hasVertical))
 			{
 				List<M3Slot> longestSlots = runs[longestRun];
 				M3Slot[] preferred = { a, b, crossing, longestSlots[longestSlots.Count / 2] };
@@ -1051,7 +1064,7 @@ public partial class M3Board : MonoBehaviour
 			}
 		}
 		M3Slot special = match.specialSlot;
-		if (special != null && special.Active && match.specialType != M3Slot.SpecialSlotType.None)
+		if (special != null && special.Active)
 		{
 			TriggerClearCallback(special);
 			BoardOverlayer.Main.BreakTile(special, AttachTile.Type.Brush);
@@ -1713,6 +1726,10 @@ public partial class M3Board : MonoBehaviour
 				AnimateSlot(victim, "survivor_death", 0f);
 				AudioController.Main.PlaySound("survivor_death", false);
 				victim.Deactivate(0f);
+				if (ObjectiveController.Main != null)
+				{
+					ObjectiveController.Main.CheckSurvivorSlain();
+				}
 				return;
 			}
 		}

@@ -1,6 +1,7 @@
 /// <summary>
 /// One group of matched slots: a line of 3+, or lines joined into an L or T. specialSlot, when
-/// set, is the slot that turns into specialType instead of being cleared.
+/// set, is the slot that turns into specialType instead of being cleared (None there is the
+/// line special of a line of four).
 /// </summary>
 public class MatchInfo
 {

@@ -969,6 +969,7 @@ public class SaveData
     public static void SendGift(FacebookUser user)
     {
         SingletonMonoBehaviour<FacebookManager>.Instance.SendAppRequest(SingletonMonoBehaviour<FacebookManager>.Instance.CurrentUser.Name + " sent you a life!", new FacebookUser[]{user}, "RECEIVED_LIFE", "Your friend helped you!");
+        lastGiftedDict[user.Id] = DateTime.Now;
         // Written with the current culture's default format, which HasGifted reads back with
         // DateTime.Parse; the value is not saved to disk until the next PlayerPrefs.Save.
         PlayerPrefs.SetString(LEADERBOARD_GIFT_PREFIX + user.Id, DateTime.Now.ToString());   

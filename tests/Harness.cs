@@ -45,10 +45,9 @@ public static class Harness
 	/// </summary>
 	static void ForgetSave()
 	{
-		SaveData.packageSaveData.Clear();
-		SaveData.PowerUpsDict.Clear();
-		SaveData.PowerUpsLimitDict.Clear();
-		SaveData.OneTimeDeals.Clear();
+		foreach (System.Reflection.FieldInfo field in typeof(SaveData).GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+			if (!field.IsLiteral && !field.IsInitOnly)
+				field.SetValue(null, field.FieldType.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(field.FieldType) : null);
 	}
 
 	/// <summary>

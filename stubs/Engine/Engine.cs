@@ -93,7 +93,9 @@ namespace UnityEngine
 		/// (read again from the file on next use) - for tests.</summary>
 		public static void Reset()
 		{
-			foreach (GameObject go in sRoots.ToArray()) DestroyNow(go);
+			// Again while OnDestroy handlers create objects (a singleton fetched during teardown).
+			for (int pass = 0; pass < 3 && sRoots.Count > 0; ++pass)
+				foreach (GameObject go in sRoots.ToArray()) DestroyNow(go);
 			sRoots.Clear();
 			sBehaviours.Clear();
 			sCoroutines.Clear();
