@@ -1,0 +1,246 @@
+using System;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// Jobs 1 (package update), 11 (save and sync), 12 (event packages) and 16 (play log), against
+/// the server stand-in started in-process.
+/// </summary>
+public class ServerTests : IDisposable
+{
+	const string NODE = "UI Root/Map/WorldMap/Map 1(Clone)/Board/Nodes/Level 1";
+	GameServer server;
+
+	[Fact]
+	public void TitleDownloadsANewerMasterAndTheMapUsesIt()
+	{
+		Harness.Start();
+		Serve();
+		Publish("Master", "", DateTime.UtcNow.AddHours(-1), 1000, 8 << 20);
+		Program.Boot();
+		Harness.Until(() => Harness.Active("UI Root/Title/Download") && Harness.Text("UI Root/Title/Download").StartsWith("UPDATING... "));
+		Harness.Until(() => Harness.Text("UI Root/Title/Download") == "FINISHED!");
+		Harness.Until(() => Harness.Active("UI Root/Title/Play"));
+		Harness.Do("click UI Root/Title/Play");
+		Harness.Until(() => Application.loadedLevelName == "Overworld");
+		PuzzlePackage package = GameObject.Find(NODE).GetComponentInParent<MapPage>().package;
+		Assert.True(package.isAssetBundle);
+		Assert.Equal(1000, package.GetLevelData(1).StarGoals[0]);
+
+		// Relaunched, online and then offline: no new download, the downloaded package stays.
+		string cached = Path.Combine(Application.temporaryCachePath, "Master.unity3d");
+		DateTime written = File.GetLastWriteTimeUtc(cached);
+		foreach (string url in new[] { server.Url, "http://127.0.0.1:9/" })
+		{
+			Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
+			Harness.Restart();
+			Harness.Boot();
+			Assert.Equal(1000, SingletonMonoBehaviour<SceneManager>.Instance.CurrentPackage.GetLevelData(1).StarGoals[0]);
+		}
+		Assert.Equal(written, File.GetLastWriteTimeUtc(cached));
+	}
+
+	[Fact]
+	public void AWonLevelIsSentAndFetchedBackAfterAReset()
+	{
+		Harness.Start();
+		Serve();
+		Harness.Boot();
+		int score = Win();
+		Harness.Until(() => UpdateProgressData.LoadFromPrefs().plays.Count == 0);
+
+		Harness.Restart();
+		Harness.Boot();
+		Assert.Equal(score, SaveData.GetScore(Level1()));
+		Harness.Do("click UI Root/Title/Settings Button");
+		Harness.Do("click UI Root/Settings/Reset Progress");
+		Harness.Do("click UI Root/Reset Progress/Yes");
+		Assert.Equal(0, SaveData.GetScore(Level1()));
+		Harness.Do("click UI Root/Title/Facebook");
+		Harness.Until(() => SaveData.GetScore(Level1()) == score);
+		Assert.Equal(3, SaveData.GetStars(Level1()));
+	}
+
+	[Fact]
+	public void ThePlayLogIsKeptOfflineThenSentAndCleared()
+	{
+		Harness.Start();
+		Harness.Boot();
+		Win();
+		Harness.Until(() => PlayerPrefs.HasKey("LastSessionEndTime"));
+		Assert.Equal("won", UpdateProgressData.LoadFromPrefs().plays.Single().outcome);
+
+		// Back with the server up: the previous session is logged, and the map sends it all.
+		Serve();
+		Harness.Restart();
+		Harness.Boot();
+		Assert.Single(UpdateProgressData.LoadFromPrefs().sessions);
+		Harness.Do("click UI Root/Title/Play");
+		Harness.Until(() => UpdateProgressData.LoadFromPrefs().sessions.Count == 0);
+		JObject stored = JObject.Parse(File.ReadAllText(Directory.GetFiles(server.ProgressFolder).Single()));
+		Assert.Equal("won", (string)stored["plays"].Single()["outcome"]);
+		Assert.Single(stored["sessions"]);
+	}
+
+	[Fact]
+	public void AnEventPackageIsCurrentWhileUnexpired()
+	{
+		Harness.Start();
+		Serve();
+		Publish("Event1", Day(10), DateTime.UtcNow.AddHours(-1));
+		Harness.Boot();
+		PuzzlePackage current = null;
+		Harness.Until(() => (current = PuzzlePackageManager.Instance.CurrentEventPackage) != null);
+		Assert.Equal("Event1", current.name);
+		Assert.True(current.isAssetBundle);
+
+		// A newer version says it has expired: the other event is current.
+		Publish("Event1", Day(-1), DateTime.UtcNow.AddDays(1));
+		Publish("Event2", Day(20), DateTime.UtcNow.AddHours(-1));
+		Harness.Restart();
+		Harness.Boot();
+		Harness.Until(() => (current = PuzzlePackageManager.Instance.CurrentEventPackage) != null);
+		Assert.Equal("Event2", current.name);
+	}
+
+	[Fact]
+	public void SoonestEventWinsAndOlderServerFilesAreNotDownloaded()
+	{
+		Harness.Start();
+		Serve();
+		Publish("Master", "", new DateTime(2013, 1, 1, 0, 0, 0, DateTimeKind.Utc), 1000);
+		Publish("Event1", "", DateTime.UtcNow.AddHours(-1));
+		Publish("Event2", Day(1), DateTime.UtcNow.AddHours(-1));
+		Harness.Boot();
+		Assert.False(SingletonMonoBehaviour<SceneManager>.Instance.CurrentPackage.isAssetBundle);
+		PuzzlePackage current = null;
+		Harness.Until(() => (current = PuzzlePackageManager.Instance.CurrentEventPackage) != null);
+		Assert.Equal("Event2", current.name);
+		Assert.False(File.Exists(Path.Combine(Application.temporaryCachePath, "Master.unity3d")));
+
+		// Relaunched: the downloads are newer than the server's files, so none is fetched again.
+		string cached = Path.Combine(Application.temporaryCachePath, "Event1.unity3d");
+		DateTime written = File.GetLastWriteTimeUtc(cached);
+		Harness.Restart();
+		Harness.Boot();
+		Harness.Until(() => PuzzlePackageManager.Instance.CurrentEventPackage != null);
+		Assert.Equal(written, File.GetLastWriteTimeUtc(cached));
+	}
+
+	[Fact]
+	public void AFailedRequestKeepsTheLogAndLeavesTheTitlePlayable()
+	{
+		Harness.Start();
+		Serve();
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url + "missing/");
+		Harness.Boot();
+		LoggingManager.Instance.StartPlay(Level1());
+		LoggingManager.Instance.EndPlay(100, 0, UpdateProgressData.PlayOutcome.Lost, 5, 0);
+		bool? sent = null;
+		LoggingManager.Instance.SendLogData(success => sent = success);
+		Harness.Until(() => sent != null);
+		Assert.False(sent.Value);
+		Assert.Equal("lost", UpdateProgressData.LoadFromPrefs().plays.Single().outcome);
+		Assert.Empty(Directory.GetFiles(server.ProgressFolder));
+	}
+
+	public void Dispose()
+	{
+		if (server != null)
+			server.Stop();
+	}
+
+	// ---- helpers ----
+
+	void Serve()
+	{
+		server = new GameServer();
+		server.Start(0, Path.Combine(Harness.PrefsDir, "server"));
+		Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
+	}
+
+	static string Day(int days)
+	{
+		return DateTime.UtcNow.AddDays(days).ToString("yyyy-MM-ddTHH:mm:ssZ");
+	}
+
+	static PuzzleData Level1()
+	{
+		return PuzzlePackageManager.GetPackageByName("Master").GetLevelData(1);
+	}
+
+	// <name>.unity3d on the server: Master's pages and levels under that name, modified then.
+	void Publish(string name, string expiration, DateTime modified, int goal = 1500, int padding = 0)
+	{
+		Resources.Load("Master/Master");
+		string root = Path.Combine(Resources.Root, "Master");
+		JObject assets = new JObject();
+		JObject package = JObject.Parse(File.ReadAllText(Path.Combine(root, "Master.json")));
+		package["name"] = name;
+		package["components"][0]["fields"]["expiration"] = expiration;
+		package["components"][0]["fields"]["PuzzleDataList"][0]["StarGoals"] = new JArray(goal, goal * 2, goal * 3);
+		assets[name] = package;
+		foreach (string file in Directory.GetFiles(root, "*.json", SearchOption.AllDirectories).Where(f => !f.EndsWith("Master.json")))
+			assets[Path.GetFileNameWithoutExtension(file)] = JObject.Parse(File.ReadAllText(file).Replace("\"@Master/Master\"", "\"@" + name + "\""));
+		string path = Path.Combine(server.PackagesFolder, name + ".unity3d");
+		File.WriteAllText(path, new JObject { ["mainAsset"] = name, ["mainType"] = "PuzzlePackage", ["assets"] = assets }.ToString() + new string(' ', padding));
+		File.SetLastWriteTimeUtc(path, modified);
+	}
+
+	// From the title: level 1 from the map, lines of three until the results, back to the map.
+	static int Win()
+	{
+		Harness.Do("click UI Root/Title/Play");
+		Harness.Until(() => Harness.Active(NODE));
+		Harness.Do("tap " + NODE + "/Node(Clone)");
+		Harness.Do("click UI Root/LocationPanel/Panel/Play");
+		Harness.Until(() => Harness.Active("UI Root/Crisis Panel/Play Button"));
+		Harness.Do("click UI Root/Crisis Panel/Play Button");
+		for (int i = 0; i < 40 && !Harness.Active("UI Root/Results Panel"); ++i)
+		{
+			Move();
+			Engine.Run(1.5f);
+		}
+		int score = int.Parse(Harness.Text("UI Root/Results Panel/Score"));
+		Harness.Do("click UI Root/Results Panel/Success/Map Button");
+		Harness.Until(() => Application.loadedLevelName == "Overworld");
+		return score;
+	}
+
+	static void Move()
+	{
+		string[] rows = M3Board.Main.Dump().Split('\n');
+		int size = rows[0].Length;
+		for (int y = size - 1; y >= 0; --y)
+			for (int x = 0; x < size; ++x)
+				for (int d = 0; d < 2; ++d)
+				{
+					int u = x + 1 - d, v = y + d;
+					if (u >= size || v >= size)
+						continue;
+					char[][] c = rows.Take(size).Select(r => r.ToCharArray()).ToArray();
+					(c[y][x], c[v][u]) = (c[v][u], c[y][x]);
+					if (Line(c, x, y) || Line(c, u, v))
+					{
+						Harness.Do("swipe " + x + " " + y + (d == 0 ? " right" : " down"));
+						return;
+					}
+				}
+	}
+
+	static bool Line(char[][] c, int x, int y)
+	{
+		char k = c[y][x];
+		Func<int, int, int> run = (dx, dy) =>
+		{
+			int n = 1;
+			while (x + n * dx >= 0 && y + n * dy >= 0 && x + n * dx < c.Length && y + n * dy < c.Length && c[y + n * dy][x + n * dx] == k)
+				++n;
+			return n - 1;
+		};
+		return "afgorw".IndexOf(k) >= 0 && (run(1, 0) + run(-1, 0) >= 2 || run(0, 1) + run(0, -1) >= 2);
+	}
+}
