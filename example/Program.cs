@@ -39,6 +39,8 @@ public static class Program
 		}
 		if (Application.quitRequested)
 			Console.WriteLine("The game quit.");
+		// Unity writes the prefs to disk when the player exits.
+		PlayerPrefs.Save();
 		return 0;
 	}
 
