@@ -163,17 +163,15 @@ public static class LevelScene
 		pre.titleLabel = Label(preResults, "Title", string.Empty);
 		GameObject freeButton = Button(preResults, "Free Moves Button", preResults, "FreeMoves", null);
 		pre.freeMovesButton = freeButton.AddComponent<UIButton>();
-		pre.freeMovesLabel = freeButton.GetComponentInChildren<UILabel>();
+		pre.freeMovesLabel = freeButton.transform.Find("Label").GetComponent<UILabel>();
 		GameObject buyButton = Button(preResults, "Buy Moves Button", preResults, "PlayOn", null);
-		pre.buyMovesLabel = buyButton.GetComponentInChildren<UILabel>();
+		pre.buyMovesLabel = buyButton.transform.Find("Label").GetComponent<UILabel>();
 		pre.buyCostLabel = Label(buyButton, "Cost", string.Empty);
 		Button(preResults, "Done Button", preResults, "EndGame", "DONE");
 		controller.preResultsPanel = pre;
 
 		// Results, with the loot box and the friends' leaderboard.
-		GameObject noLives = Node("No Lives Popup", ui, false);
-		noLives.AddComponent<GetMoreLives>();
-		Popup(noLives);
+		GameObject noLives = OverworldScene.BuildGetMoreLives(ui).gameObject;
 
 		GameObject results = Node("Results Panel", ui, false);
 		ResultsPanel resultsPanel = results.AddComponent<ResultsPanel>();

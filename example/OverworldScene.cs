@@ -164,7 +164,7 @@ public static class OverworldScene
 		return mapMenu;
 	}
 
-	static GetMoreLives BuildGetMoreLives(GameObject root)
+	public static GetMoreLives BuildGetMoreLives(GameObject root)
 	{
 		GameObject popup = SceneKit.Popup(root, "Get More Lives", "popup_bg");
 		GetMoreLives lives = popup.AddComponent<GetMoreLives>();

@@ -2020,9 +2020,7 @@ public class ObjectiveController : MonoBehaviour
 			SaveData.RemovePowerUpInventory("pu_game_grenade", 1);
 			AudioController.Main.PlaySound("fireball");
 			SingletonMonoBehaviour<LoggingManager>.Instance.LogPowerup("pu_game_grenade");
-			// The lifetime total is lowered on use, as with the sniper shot and bodyguard totals
-			// below.
-			SaveData.TotalGrenadesUsed--;
+			SaveData.TotalGrenadesUsed++;
 		});
 	}
 	
@@ -2044,7 +2042,7 @@ public class ObjectiveController : MonoBehaviour
 	{
 		SaveData.RemovePowerUpInventory("pu_game_hammer", 1);
 		SingletonMonoBehaviour<LoggingManager>.Instance.LogPowerup("pu_game_hammer");
-		SaveData.TotalSniperShotsUsed--;
+		SaveData.TotalSniperShotsUsed++;
 		M3Board.Main.PowerUpMode = M3Board.PowerUp.None;
 		UpdateHammerButton();
 		hammerUsed = true;
@@ -2054,7 +2052,7 @@ public class ObjectiveController : MonoBehaviour
 	{
 		SaveData.RemovePowerUpInventory("pu_game_reinforce", 1);
 		SingletonMonoBehaviour<LoggingManager>.Instance.LogPowerup("pu_game_reinforce");
-		SaveData.TotalBodyguardsUsed--;
+		SaveData.TotalBodyguardsUsed++;
 		M3Board.Main.PowerUpMode = M3Board.PowerUp.None;
 		UpdateBodyguardButton();
 		bodyguardUsed = true;

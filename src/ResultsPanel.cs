@@ -110,12 +110,8 @@ public class ResultsPanel:MonoBehaviour {
 				yield return new WaitForEndOfFrame();
 				time -= Time.deltaTime;
 				
-				// On skip, both remaining stars show at once even if score is below the third
-				// goal.
 				if(skipAnimation) {
-					EnableStar(star2);
-					EnableStar(star3);
-					yield break;
+					break;
 				}
 			}
 			EnableStar(star2);

@@ -16,9 +16,10 @@ public static class Harness
 	{
 		PrefsDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(PrefsDir);
+		Engine.Reset();
 		Environment.SetEnvironmentVariable("GAME_PREFS_DIR", PrefsDir);
 		Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:9/");
-		Engine.Reset();
+		PlayerPrefs.Reload();
 		Debug.muted = true;
 		ForgetSave();
 		ForgetPlugins();
