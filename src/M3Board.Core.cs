@@ -75,6 +75,7 @@ public partial class M3Board : MonoBehaviour
 	private PowerUp mPowerUpMode = PowerUp.None;
 	private int mSpawnFireInterval = -1;
 	private int mTurnCount;
+	private bool mBloodCleared;
 	private int mPauseCount;
 	private bool mWasPaused;
 	private bool mUnpauseOnFirstMove = true;
@@ -1313,6 +1314,7 @@ public partial class M3Board : MonoBehaviour
 			if (slot != null && (!slot.suppressScore || slot.Type == M3Slot.SlotType.Conflict))
 			{
 				scored.Add(slot);
+				mBloodCleared |= slot.Type == M3Slot.SlotType.Conflict && slot.ConflictType == M3Slot.ConflictSlotType.Bleed;
 			}
 		}
 		if (scored.size > 0)
@@ -1328,9 +1330,32 @@ public partial class M3Board : MonoBehaviour
 		StopVIPWiggles();
 		minTurnDelay = true;
 		StartCoroutine(MinimumTurnDelay(MIN_TURN_DELAY));
-		if (ObjectiveController.Main != null)
+		ObjectiveController oc = ObjectiveController.Main;
+		if (oc != null)
 		{
-			ObjectiveController.Main.EndOfTurn();
+			if ((oc.GemsClearedThisTurn || oc.SpecialSwap) && !oc.MadnessStarted)
+			{
+				Bleed(Puzzle.Main.Card);
+			}
+			mBloodCleared = false;
+			oc.EndOfTurn();
+		}
+	}
+
+	/// <summary>
+	/// A turn without blood cleared spreads the bleeds Cycles times, then wounds turn to bleeds;
+	/// a Bleed card also opens a wound every SpawnRate turns.
+	/// </summary>
+	void Bleed(PuzzleCard card)
+	{
+		if (!mBloodCleared)
+		{
+			PropagateConflictTile(M3Slot.ConflictSlotType.Bleed, card.Cycles);
+			UpgradeWounds();
+		}
+		if (card.Type == CrisisCard.CardType.Bleed && card.SpawnRate > 0 && mTurnCount % card.SpawnRate == 0)
+		{
+			CreateWounds(1);
 		}
 	}
 

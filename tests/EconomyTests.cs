@@ -271,7 +271,7 @@ public class EconomyTests
 	static void Start(bool boot = true)
 	{
 		Harness.Start();
-		UnityEngine.Random.seed = 4;
+		UnityEngine.Random.seed = 3;
 		if (boot)
 			Harness.Boot();
 	}

@@ -173,6 +173,25 @@ public class LevelTests
 		Harness.Until(() => Harness.Active("UI Root/Results Panel/Fail"));
 	}
 
+	[Fact]
+	public void UnclearedBloodSpreadsWoundsBleedAndABleedCardOpensWounds()
+	{
+		Launch();
+		Open(10, p => { p.layout[7] = "....!..."; p.Card.Cycles = 40; p.Card.Type = CrisisCard.CardType.Bleed; p.Card.SpawnRate = 1; });
+		Func<char, int> count = c => M3Board.Main.Dump().Split(c).Length - 1;
+		// The bleed takes its three neighbours, the two wounds bleed, a new wound opens.
+		Swap();
+		Assert.Equal(6, count('!'));
+		Assert.Equal(1, count('+'));
+		// Blood shot this turn: nothing spreads and the wound waits; another wound opens.
+		Stock("hammer", 5);
+		Harness.Do("send UI Root/Level HUD HammerClicked");
+		Harness.Do("swipe 4 7 up");
+		Idle();
+		Assert.Equal(5, count('!'));
+		Assert.Equal(2, count('+'));
+	}
+
 	static void Launch()
 	{
 		Harness.Start();
