@@ -1057,13 +1057,20 @@ public partial class M3Board : MonoBehaviour
 	void QueueMatch(MatchInfo match)
 	{
 		BetterList<M3Slot> clear = new BetterList<M3Slot>();
+		int specialTiles = 0;
 		foreach (M3Slot slot in match.slots)
 		{
 			if (slot != match.specialSlot)
 			{
 				clear.Add(slot);
 			}
+			if (slot.Type == M3Slot.SlotType.Special)
+			{
+				specialTiles++;
+			}
 		}
+		// Each match is a combo of the play's log.
+		SingletonMonoBehaviour<LoggingManager>.Instance.LogMatch(match.slots.size - specialTiles, specialTiles);
 		M3Slot special = match.specialSlot;
 		if (special != null && special.Active)
 		{

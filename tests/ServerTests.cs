@@ -72,6 +72,7 @@ public class ServerTests : IDisposable
 		Win();
 		Harness.Until(() => PlayerPrefs.HasKey("LastSessionEndTime"));
 		Assert.Equal("won", UpdateProgressData.LoadFromPrefs().plays.Single().outcome);
+		Assert.NotEmpty(UpdateProgressData.LoadFromPrefs().plays.Single().combos);
 
 		// Back with the server up: the previous session is logged, and the map sends it all.
 		Serve();
