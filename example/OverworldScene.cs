@@ -148,18 +148,7 @@ public static class OverworldScene
 		SceneKit.Button(drop, "Exit", "btn_exit", menu, "ExitToMainMenu", "EXIT", 0f, -110f);
 		mapMenu.dropMenu = drop;
 
-		GameObject help = SceneKit.Popup(root, "Help", "help_bg");
-		TutorialPanel tutorial = help.AddComponent<TutorialPanel>();
-		tutorial.pages = new GameObject[HELP_PAGES.Length];
-		for (int i = 0; i < HELP_PAGES.Length; ++i)
-		{
-			GameObject page = SceneKit.Child(help, "Page " + (i + 1), 0f, 0f, i == 0);
-			SceneKit.Sprite(page, "Picture", "map_help_" + (i + 1), 0f, 100f);
-			SceneKit.Label(page, "Text", HELP_PAGES[i], 0f, -150f);
-			tutorial.pages[i] = page;
-		}
-		SceneKit.Button(help, "Next", "btn_next", help, "NextPage", "NEXT", 0f, -350f);
-		SceneKit.Button(help, "Close", "btn_close", help, "TogglePanel", null, 250f, 400f);
+		GameObject help = SceneKit.Help(root, "Help", "map_help_", HELP_PAGES);
 		mapMenu.helpPanel = help;
 		return mapMenu;
 	}

@@ -75,6 +75,26 @@ public static class SceneKit
 	/// <summary>
 	/// The UI camera: one UI unit is one screen pixel.
 	/// </summary>
+	/// <summary>
+	/// Help pages with Next and Close: a popup whose TutorialPanel steps through one page a text.
+	/// </summary>
+	public static GameObject Help(GameObject root, string name, string picturePrefix, string[] texts)
+	{
+		GameObject help = Popup(root, name, "help_bg");
+		TutorialPanel panel = help.AddComponent<TutorialPanel>();
+		panel.pages = new GameObject[texts.Length];
+		for (int i = 0; i < texts.Length; ++i)
+		{
+			GameObject page = Child(help, "Page " + (i + 1), 0f, 0f, i == 0);
+			Sprite(page, "Picture", picturePrefix + (i + 1), 0f, 100f);
+			Label(page, "Text", texts[i], 0f, -150f);
+			panel.pages[i] = page;
+		}
+		Button(help, "Next", "btn_next", help, "NextPage", "NEXT", 0f, -350f);
+		Button(help, "Close", "btn_close", help, "TogglePanel", null, 250f, 400f);
+		return help;
+	}
+
 	public static Camera Camera(GameObject root)
 	{
 		Camera camera = Child<Camera>(root, "Camera");

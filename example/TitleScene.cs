@@ -53,18 +53,7 @@ public static class TitleScene
 		// this scene.
 
 		// Help pages: the panel restarts at page 1 each time it opens.
-		GameObject tutorial = SceneKit.Popup(root, "Tutorial", "help_bg");
-		TutorialPanel tutorialPanel = tutorial.AddComponent<TutorialPanel>();
-		tutorialPanel.pages = new GameObject[HELP_PAGES.Length];
-		for (int i = 0; i < HELP_PAGES.Length; ++i)
-		{
-			GameObject page = SceneKit.Child(tutorial, "Page " + (i + 1), 0f, 0f, i == 0);
-			SceneKit.Sprite(page, "Picture", "help_" + (i + 1), 0f, 100f);
-			SceneKit.Label(page, "Text", HELP_PAGES[i], 0f, -150f);
-			tutorialPanel.pages[i] = page;
-		}
-		SceneKit.Button(tutorial, "Next", "btn_next", tutorial, "NextPage", "NEXT", 0f, -350f);
-		SceneKit.Button(tutorial, "Close", "btn_close", tutorial, "TogglePanel", null, 250f, 400f);
+		GameObject tutorial = SceneKit.Help(root, "Tutorial", "help_", HELP_PAGES);
 
 		// Reset confirmation.
 		GameObject reset = SceneKit.Child(root, "Reset Progress", 0f, 0f, false);
