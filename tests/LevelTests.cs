@@ -22,6 +22,11 @@ public class LevelTests
 		Assert.Equal(Math.Min(score, 1500) + "/1500", Hud("Objective 1/Progress"));
 		Assert.True(score > 0);
 		Assert.Equal("19", Left());
+
+		// The back key opens the options, once the board is idle.
+		Harness.Until(() => M3Board.Main.WaitingForInput);
+		Harness.Do("back");
+		Harness.Until(() => Harness.Active("UI Root/Options Panel/Quit Button"));
 	}
 
 	[Fact]

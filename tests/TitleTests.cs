@@ -71,6 +71,13 @@ public class TitleTests
 	{
 		Harness.Start();
 		Harness.Boot();
+		// An open popup is dismissed first.
+		Harness.Do("click UI Root/Title/Settings Button");
+		Harness.Do("back");
+		Engine.Run(1f);
+		Assert.False(Harness.Active("UI Root/Settings"));
+		Assert.False(Harness.Active("UI Root/GenericPopup"));
+
 		Harness.Do("back");
 		Engine.Run(1f);
 		Assert.True(Harness.Active("UI Root/GenericPopup/Window/ConfirmButton"));
