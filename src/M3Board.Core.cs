@@ -1155,9 +1155,11 @@ public partial class M3Board : MonoBehaviour
 			if (slot.Type == M3Slot.SlotType.Basic && (slot.BasicType == M3Slot.BasicSlotType.Wood || slot.BasicType == M3Slot.BasicSlotType.Gas) &&
 				!BoardOverlayer.Main.HasJointTile(slot, new AttachTile.Type[] { AttachTile.Type.Ice }))
 			{
-				AnimateSlotClear(slot, 0f);
-				slot.Type = M3Slot.SlotType.Conflict;
-				slot.ConflictType = M3Slot.ConflictSlotType.Fire;
+				// Shrapnel flies from the burning slot and sets this one on fire when it lands.
+				SlotAnimation ignite = new SlotAnimation();
+				ignite.slots = new M3Slot[] { slot };
+				ignite.clearOriginSlot = fireSource;
+				PerformGasExplodeAnimation(ignite);
 			}
 			return;
 		}

@@ -109,6 +109,17 @@ public class BoardTests
 		Assert.Equal("19", Harness.Text("UI Root/Level HUD/Limit/Limit Count"));
 	}
 
+	[Fact]
+	public void AKilledFireZombieShootsShrapnelThatSetsTheWoodBesideItOnFire()
+	{
+		M3Board board = Level("afgwoa", "gwoxog", "aafgwo", "fgHoaf", "woafgw", "afgwoa");
+		board.GetSlot(2, 3).BasicType = M3Slot.BasicSlotType.Ammo;
+		// The Ghost's 3x3 blast kills the fire zombie at 3,1; shrapnel flies to the wood at 4,1.
+		Move("swipe 2 3 up", () => Object.FindObjectsOfType<BoardAnimation>().Any(a => a.Prefix == "shrapnel"));
+		Assert.Equal('^', M3Board.LegendChar(board.GetSlot(4, 1)));
+		Assert.Equal(0, board.GetNumZombies());
+	}
+
 	/// <summary>
 	/// Level 1 entered as the map's Play does, its board laid out anew from the rows (its score
 	/// goal raised so that it does not end), and its mission panel closed.
