@@ -1688,6 +1688,14 @@ public partial class M3Board : MonoBehaviour
 				candidates.Add(slot);
 			}
 		}
+		return PickRandom(candidates, count);
+	}
+
+	/// <summary>
+	/// Up to count of the candidates, picked at random without repeats (the list is used up).
+	/// </summary>
+	static BetterList<M3Slot> PickRandom(BetterList<M3Slot> candidates, int count)
+	{
 		BetterList<M3Slot> chosen = new BetterList<M3Slot>();
 		while (chosen.size < count && candidates.size > 0)
 		{
@@ -1947,13 +1955,7 @@ public partial class M3Board : MonoBehaviour
 					candidates.Add(slot);
 				}
 			}
-			BetterList<M3Slot> targets = new BetterList<M3Slot>();
-			while (targets.size < BOSS_ATTACK_TARGETS && candidates.size > 0)
-			{
-				int index = Random.Range(0, candidates.size);
-				targets.Add(candidates[index]);
-				candidates.RemoveAt(index);
-			}
+			BetterList<M3Slot> targets = PickRandom(candidates, BOSS_ATTACK_TARGETS);
 			if (targets.size == 0)
 			{
 				continue;
