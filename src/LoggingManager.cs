@@ -215,6 +215,7 @@ public class LoggingManager : SingletonMonoBehaviour<LoggingManager>
 
 		// clear data that are per-play
 		mPlayPowerups.Clear();
+		mPlayCombos.Clear();
 
 		// store into prefs
 		UpdateProgressData.SaveToPrefs( LogData );

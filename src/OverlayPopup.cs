@@ -46,7 +46,7 @@ public class OverlayPopup : MonoBehaviour
 		Debug.Log("NoodleBackHandler - OverlayPopup calling noodlebackhandler");
 		// Over a web view, no new back state is pushed.
 		if(NoodleBackHandler.GetState() != NoodleBackHandler.State.WEB_VIEW) {
-			NoodleBackHandler.SetStateWithDelegate(NoodleBackHandler.State.OVERLAY_POPUP, DismissOverlayPopup);
+			NoodleBackHandler.SetStateWithDelegate(NoodleBackHandler.State.OVERLAY_POPUP, () => Dismiss(this.gameObject));
 		}
 		this.positionTween = TweenPosition.Begin(this.gameObject, 0.5f, new Vector3(this.position.x, this.position.y, this.transform.localPosition.z));
 		// Starts 960 units below when upDirection is true, otherwise 960 above.

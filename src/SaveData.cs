@@ -790,9 +790,7 @@ public class SaveData
         }
 
         Credits = PlayerPrefs.GetInt("credits");
-        // Uses the Lives setter, which saves the half-built state and can rewrite "nextLife" if a
-        // maximum was already in memory.
-        Lives = PlayerPrefs.GetInt("playerLives");
+        mLives = PlayerPrefs.GetInt("playerLives");
         CapacityUpgrades = PlayerPrefs.GetInt("capacityUpgrades");
 
         mZombiesKilled = PlayerPrefs.GetInt("totalZombiesKilled");

@@ -136,6 +136,11 @@ public class LevelTests
 		Engine.Run(3f);
 		Assert.Equal("60", Left());
 		Harness.Do("swipe 0 0 up");
+		// Back opens the options and stops the clock; back again lets it run on.
+		Harness.Do("back");
+		Harness.Until(() => Harness.Active("UI Root/Options Panel/Quit Button"));
+		Harness.Do("back");
+		Engine.Run(1f);
 		int left = int.Parse(Left());
 		Engine.Run(10f);
 		Assert.Equal((left - 10).ToString(), Left());

@@ -73,6 +73,17 @@ public class ServerTests : IDisposable
 		Harness.Until(() => PlayerPrefs.HasKey("LastSessionEndTime"));
 		Assert.Equal("won", UpdateProgressData.LoadFromPrefs().plays.Single().outcome);
 		Assert.NotEmpty(UpdateProgressData.LoadFromPrefs().plays.Single().combos);
+		// A play quit before any move is logged with no combos.
+		Harness.Do("tap " + NODE + "/Node(Clone)");
+		Harness.Do("click UI Root/LocationPanel/Panel/Play");
+		Harness.Until(() => Harness.Active("UI Root/Crisis Panel/Play Button"));
+		Harness.Do("click UI Root/Crisis Panel/Play Button");
+		Harness.Do("click UI Root/Level HUD/Map Menu/Menu Button");
+		Harness.Do("click UI Root/Level HUD/Map Menu/Drop Menu/Options Button");
+		Harness.Do("click UI Root/Options Panel/Quit Button");
+		Assert.Empty(UpdateProgressData.LoadFromPrefs().plays[1].combos);
+		Harness.Do("click UI Root/Results Panel/Fail/Map Button");
+		Harness.Until(() => Application.loadedLevelName == "Overworld");
 
 		// Back with the server up: the previous session is logged, and the map sends it all.
 		Serve();
@@ -82,7 +93,7 @@ public class ServerTests : IDisposable
 		Harness.Do("click UI Root/Title/Play");
 		Harness.Until(() => UpdateProgressData.LoadFromPrefs().sessions.Count == 0);
 		JObject stored = JObject.Parse(File.ReadAllText(Directory.GetFiles(server.ProgressFolder).Single()));
-		Assert.Equal("won", (string)stored["plays"].Single()["outcome"]);
+		Assert.Equal(new[] { "won", "quit" }, stored["plays"].Select(play => (string)play["outcome"]));
 		Assert.Single(stored["sessions"]);
 	}
 

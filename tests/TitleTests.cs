@@ -91,4 +91,26 @@ public class TitleTests
 		Harness.Do("click UI Root/GenericPopup/Window/ConfirmButton");
 		Assert.True(Application.quitRequested);
 	}
+
+	[Fact]
+	public void ALaunchLeavesTheSaveAsItWas()
+	{
+		Harness.Start();
+		Harness.Boot();
+		Harness.Do("click UI Root/Title/Settings Button");
+		Harness.Do("click UI Root/Settings/Restock");
+		int[] stock = PlayerPrefsX.GetIntArray("itemQtys");
+		Assert.NotEmpty(stock);
+		PlayerPrefs.SetInt("capacityUpgrades", 2);
+		PlayerPrefs.SetInt("totalZombiesKilled", 7);
+
+		Harness.Restart();
+		Harness.Boot();
+		Harness.Do("click UI Root/Title/Play");
+		Harness.Until(() => Application.loadedLevelName == "Overworld");
+		Assert.Equal(stock, PlayerPrefsX.GetIntArray("itemQtys"));
+		Assert.Equal(new[] { "Master" }, PlayerPrefsX.GetStringArray("savedPackages"));
+		Assert.Equal(2, PlayerPrefs.GetInt("capacityUpgrades"));
+		Assert.Equal(7, PlayerPrefs.GetInt("totalZombiesKilled"));
+	}
 }
