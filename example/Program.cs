@@ -52,8 +52,9 @@ public static class Program
 		Engine.RegisterScene("TitleScene", TitleScene.Build);
 		Engine.RegisterScene("Overworld", OverworldScene.Build);
 		Engine.RegisterScene("LevelScene", LevelScene.Build);
+		// The title loads at the end of the first frame and starts in the next.
 		Application.LoadLevel("TitleScene");
-		RunFrames(1);
+		RunFrames(2);
 	}
 
 	/// <summary>

@@ -132,6 +132,7 @@ public class BoardTests
 		SceneManager scenes = SingletonMonoBehaviour<SceneManager>.Instance;
 		scenes.CurrentLevelData = scenes.CurrentPackage.GetLevelData(1);
 		scenes.LoadLevel("LevelScene");
+		Engine.Frame();
 		Puzzle.Main.layout = layout;
 		Puzzle.Main.Card.objectives[0].goal = 100000;
 		M3Board.Main.Layout(Puzzle.Main);

@@ -36,6 +36,7 @@ public class EconomyTests
 		Click("Results Panel/Success/Map Button");
 		string node = "UI Root/" + MAP + "Map 1(Clone)/Board/Nodes/Level 2";
 		Harness.Until(() => Harness.Active(node));
+		Engine.Run(0.5f);
 		Assert.Equal(MapNode.NodeState.Available, GameObject.Find(node).GetComponent<MapNode>().Node_State);
 	}
 
@@ -207,6 +208,7 @@ public class EconomyTests
 	static void Enter(string node)
 	{
 		Harness.Until(() => On(MAP + node));
+		Engine.Run(0.5f);
 		Click(MAP + node + "/Node(Clone)");
 		Click("LocationPanel/Panel/Play");
 		Harness.Until(() => On("Crisis Panel/Play Button"));
@@ -228,6 +230,7 @@ public class EconomyTests
 	{
 		SingletonMonoBehaviour<SceneManager>.Instance.CurrentLevelData = Level(level);
 		Application.LoadLevel("LevelScene");
+		Engine.Frame();
 		Harness.Until(() => On("Crisis Panel/Play Button"));
 		ObjectiveController.Main.ScorePoints(score);
 		ObjectiveController.Main.SendMessage("PassLevel");

@@ -56,7 +56,7 @@ public class MapTests
 		Harness.Until(() => Harness.Active(NODES + "Level 4"));
 
 		Assert.True(MapBoardInput.TouchPanel.DisableTouch);
-		Engine.Run(1f);
+		Engine.Run(1.1f);
 		Assert.True(Node(NODES + "Level 4").animator.GetCurrentAnimatorStateInfo(0).IsName("Node_BlackRed"));
 		Assert.False(Harness.Active(PANEL));
 		Engine.Run(1f);
@@ -91,6 +91,7 @@ public class MapTests
 		Harness.Do("click UI Root/Menu/Menu Button");
 		Harness.Do("click UI Root/Menu/Drop Menu/Exit");
 		Harness.Until(() => Harness.Active("UI Root/Title/Play"));
+		Assert.Equal("Hide", FlurryAgent.Events.FindLast(e => e.Key == "Drop-down Menu - Toggled").Value["Toggle"]);
 	}
 
 	[Fact]

@@ -414,10 +414,10 @@ namespace UnityEngine
 
 		// ---- scenes ----
 
+		/// <summary>Loads at the end of the frame (the next one when called between frames), as Unity does.</summary>
 		internal static void LoadLevel(string name)
 		{
-			if (sInFrame && !sEndOfFrame) sPendingLevel = name;
-			else LoadLevelNow(name);
+			sPendingLevel = name;
 		}
 
 		static void LoadLevelNow(string name)
