@@ -3,7 +3,7 @@ using UnityEngine;
 /// <summary>
 /// Spends the player's coins (SaveData.Credits). A purchase the coins cover is paid and its
 /// delegate runs; one they don't cover is refused and the coin store opens instead. Free rewards
-/// come from video ads, which this build has no plug-in for.
+/// come from video ads.
 /// </summary>
 public class CurrencyManager : SingletonMonoBehaviour<CurrencyManager>
 {
@@ -23,17 +23,21 @@ public class CurrencyManager : SingletonMonoBehaviour<CurrencyManager>
 	/// </summary>
 	public bool rewardConsumed;
 
+	private RewardDelegate pendingReward;
+
 	public int Balance
 	{
 		get { return SaveData.Credits; }
 	}
 
-	/// <summary>
-	/// No video-ad plug-in is linked, so no ad is ever ready.
-	/// </summary>
 	public bool IsVungleAdAvailable
 	{
-		get { return false; }
+		get { return Vungle.isAdvertAvailable(); }
+	}
+
+	protected override void Init()
+	{
+		Vungle.onAdFinishedEvent += OnAdFinished;
 	}
 
 	/// <summary>
@@ -150,12 +154,22 @@ public class CurrencyManager : SingletonMonoBehaviour<CurrencyManager>
 	}
 
 	/// <summary>
-	/// A finished ad would run onReward. No video-ad plug-in is linked, so no ad plays and no
-	/// reward comes.
+	/// Plays a video ad; onReward runs once it has been watched to the end.
 	/// </summary>
 	private void ShowRewardAd(RewardDelegate onReward)
 	{
 		rewardConsumed = false;
-		Debug.Log("CurrencyManager - no video ad available");
+		pendingReward = onReward;
+		Vungle.playAd();
+	}
+
+	private void OnAdFinished(AdFinishedEventArgs args)
+	{
+		RewardDelegate onReward = pendingReward;
+		pendingReward = null;
+		if (args.IsCompletedView && onReward != null)
+		{
+			onReward();
+		}
 	}
 }

@@ -96,9 +96,7 @@ public class PreResultsPanel:MonoBehaviour {
                                                                                    Debug.Log("PreResults Panel Delegate");
                                                                                    // The rewardConsumed flag lets the reward apply only
                                                                                    // once even if the callback fires more than once;
-                                                                                   // the flag is only set here, never cleared, so a
-                                                                                   // reward can apply again only if something resets it
-                                                                                   // first.
+                                                                                   // a new ad clears it.
                                                                                    if (SingletonMonoBehaviour<CurrencyManager>.Instance.rewardConsumed) return;
                                                                                    SingletonMonoBehaviour<CurrencyManager>.Instance.rewardConsumed = true;
                                                                                    ObjectiveController.Main.PlayOn(3);

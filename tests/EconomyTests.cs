@@ -49,6 +49,8 @@ public class EconomyTests
 		Click("Title/Play");
 		Enter("Map 1(Clone)/Board/Nodes/Level 5");
 		OutOfTime();
+		// No video ad ready: no free time.
+		Vungle.SetAdAvailableForTest(false);
 		Click("PreResults Panel/Free Moves Button");
 		Assert.Equal("SORRY", Text("GenericPopup/Window/Title"));
 		Click("GenericPopup/Window/ConfirmButton");
@@ -81,6 +83,24 @@ public class EconomyTests
 		SaveData.Lives = 0;
 		Click("Results Panel/Retry Button");
 		Assert.Equal("No More Lives", Text("Get More Lives/Title"));
+	}
+
+	[Fact]
+	public void OutOfMovesAWatchedAdGivesThreeFreeMoves()
+	{
+		Start();
+		Click("Title/Play");
+		SingletonMonoBehaviour<SceneManager>.Instance.CurrentPackage.GetPuzzle(1).GetComponent<PuzzleCard>().Objective_TurnLimit = 1;
+		Enter("Map 1(Clone)/Board/Nodes/Level 1");
+		Move();
+		Harness.Until(() => On("PreResults Panel"));
+		Click("PreResults Panel/Free Moves Button");
+		Assert.Equal(new[] { "playAd" }, Vungle.Calls);
+		Assert.False(On("PreResults Panel"));
+		Assert.Equal("3", Text("Level HUD/Limit/Limit Count"));
+		Move();
+		Harness.Until(() => Ready());
+		Assert.Equal("2", Text("Level HUD/Limit/Limit Count"));
 	}
 
 	[Fact]
