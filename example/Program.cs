@@ -270,12 +270,12 @@ public static class Program
 		{
 			foreach (string row in board.Dump().TrimEnd('\n').Split('\n'))
 				text.Append(' ', depth * 2 + 2).Append(row).Append('\n');
-			return;
 		}
 		for (int i = 0; i < t.childCount; ++i)
 		{
 			Transform child = t.GetChild(i);
-			ShowObject(child, path + "/" + child.name, depth + 1, text);
+			if (board == null || child.GetComponent<M3Slot>() == null)
+				ShowObject(child, path + "/" + child.name, depth + 1, text);
 		}
 	}
 }

@@ -80,6 +80,7 @@ public partial class M3Board : MonoBehaviour
 	private bool mWasPaused;
 	private bool mUnpauseOnFirstMove = true;
 	private bool mWaitingForInput;
+	private GameObject mBackTiles;
 
 	public static M3Board Main
 	{
@@ -282,6 +283,8 @@ public partial class M3Board : MonoBehaviour
 			}
 		}
 
+		LayBackTiles(width, height);
+
 		for (int y = 0; y < height; y++)
 		{
 			for (int x = 0; x < width; x++)
@@ -444,6 +447,44 @@ public partial class M3Board : MonoBehaviour
 			}
 		}
 		return false;
+	}
+
+	/// <summary>
+	/// Lays a back tile under each playable slot, with a line on each side that faces the board's
+	/// edge or a hole, so that the tiles draw the board's outline.
+	/// </summary>
+	void LayBackTiles(int width, int height)
+	{
+		if (mBackTiles != null)
+		{
+			Destroy(mBackTiles);
+		}
+		mBackTiles = NGUITools.AddChild(gameObject);
+		mBackTiles.name = "Back Tiles";
+		GameObject prefab = Resources.Load<GameObject>("BackTile");
+		for (int y = 0; y < height; y++)
+		{
+			for (int x = 0; x < width; x++)
+			{
+				if (!mGrid[y * width + x].NonEmpty)
+				{
+					continue;
+				}
+				BackTile tile = NGUITools.AddChild(mBackTiles, prefab).GetComponent<BackTile>();
+				tile.name = "Back Tile " + x + "," + y;
+				tile.transform.localPosition = GetCellPosition(x, y);
+				tile.LineTop = !IsPlayable(x, y - 1);
+				tile.LineBottom = !IsPlayable(x, y + 1);
+				tile.LineLeft = !IsPlayable(x - 1, y);
+				tile.LineRight = !IsPlayable(x + 1, y);
+			}
+		}
+	}
+
+	bool IsPlayable(int x, int y)
+	{
+		M3Slot slot = GetSlot(x, y);
+		return slot != null && slot.NonEmpty;
 	}
 
 	public Vector3 GetCellPosition(int x, int y)
@@ -1550,6 +1591,11 @@ public partial class M3Board : MonoBehaviour
 
 	void RefreshSlots(BetterList<M3Slot> refreshSlots, bool invert)
 	{
+		// The board had no move left: it says so while it reshuffles.
+		if (!invert)
+		{
+			ObjectiveController.Main.NoMovesBanner();
+		}
 		SlotAnimation refresh = new SlotAnimation();
 		refresh.slots = refreshSlots.ToArray();
 		refresh.invertRefresh = invert;

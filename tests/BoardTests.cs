@@ -51,6 +51,10 @@ public class BoardTests
 	public void AMissSwapsBackAndAThreeClearsScoresAndFallsPastAHole()
 	{
 		M3Board board = Level("afgwoa", "_woafg", "aafgwo", "fgaoaf", "woafgw", "afgwoa");
+		// A back tile under each playable slot: their lines draw the outline, around the hole too.
+		string tile = "M3Board/Back Tiles/Back Tile ";
+		Assert.True(Harness.Active(tile + "0,0/Line Bottom") && Harness.Active(tile + "0,0/Corner Top Left") && Harness.Active(tile + "1,1/Line Left"));
+		Assert.False(Harness.Active(tile + "0,1") || Harness.Active(tile + "1,1/Line Top") || Harness.Active(tile + "0,0/Corner Bottom Right"));
 		string before = board.Dump();
 		Move("swipe 4 4 left");
 		Assert.Equal(before, board.Dump());
@@ -102,6 +106,7 @@ public class BoardTests
 		string[] stuck = { "afgwoa", "gwoafg", "oafgwo", "fgwoaf", "woafgw", "afgwoa" };
 		M3Board board = Level(stuck);
 		Engine.Run(1f);
+		Assert.True(Harness.Active("UI Root/Level HUD/No Moves Popup/Message"));
 		Assert.NotEqual(string.Join("\n", stuck) + "\n", board.Dump());
 		Assert.Equal(0, board.CheckForMatches(null, null).size);
 		Engine.Run(M3Board.HINT_DELAY + 1f);
