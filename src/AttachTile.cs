@@ -84,6 +84,6 @@ public class AttachTile : MonoBehaviour {
 	
 	public override string ToString ()
 	{
-		return string.Format ("[AttachTile: Type={0}, Position={1}]", mType, transform.localPosition);
+		return string.Format ("[AttachTile: Type={0}, Position={1}]", AttachType, transform.localPosition);
 	}
 }

@@ -3,8 +3,8 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// Session and play logger. Previous session is rebuilt from the start and end times stored in
-/// PlayerPrefs and appended to the log on startup; play results are appended as they end and the
+/// Session and play logger. Previous session is rebuilt from the start and end times and the counts
+/// stored in PlayerPrefs and appended to the log on startup; play results are appended as they end and the
 /// whole log is persisted after each change.
 /// </summary>
 public class LoggingManager : SingletonMonoBehaviour<LoggingManager>
@@ -17,6 +17,8 @@ public class LoggingManager : SingletonMonoBehaviour<LoggingManager>
 
 	private const string LAST_SESSION_START_TIME	= "LastSessionStartTime";
 	private const string LAST_SESSION_END_TIME		= "LastSessionEndTime";
+	private const string LAST_SESSION_BOARDS_PLAYED		= "LastSessionBoardsPlayed";
+	private const string LAST_SESSION_LEVELS_COMPLETED	= "LastSessionLevelsCompleted";
 
 	/// <summary>
 	/// The running session end time is written to prefs at most once per this many seconds, so a
@@ -72,12 +74,19 @@ public class LoggingManager : SingletonMonoBehaviour<LoggingManager>
 														   "yyyy-MM-dd HH:mm:ss", 
 														   null, 
 														   System.Globalization.DateTimeStyles.AssumeUniversal );
+			mSessionBoardsPlayed	= PlayerPrefs.GetInt( LAST_SESSION_BOARDS_PLAYED );
+			mSessionLevelsCompleted	= PlayerPrefs.GetInt( LAST_SESSION_LEVELS_COMPLETED );
 			// Duration is end minus start in whole seconds, e.g. 10:00:00 to 10:03:20 gives 200.
 			EndSession( sessionEndTime );
+			mSessionBoardsPlayed = mSessionLevelsCompleted = 0;
 		}
 
-		// store session start time
-		PlayerPrefs.SetString( LAST_SESSION_START_TIME, DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss") );
+		// store session start time, which is also its end time until the first save point
+		string sessionStart = DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss");
+		PlayerPrefs.SetString( LAST_SESSION_START_TIME, sessionStart );
+		PlayerPrefs.SetString( LAST_SESSION_END_TIME, sessionStart );
+		PlayerPrefs.SetInt( LAST_SESSION_BOARDS_PLAYED, 0 );
+		PlayerPrefs.SetInt( LAST_SESSION_LEVELS_COMPLETED, 0 );
 		// The new start time is written only after the previous session has been logged, so the
 		// old pair is read before being overwritten.
 		PlayerPrefs.Save();
@@ -133,6 +142,8 @@ public class LoggingManager : SingletonMonoBehaviour<LoggingManager>
 			callbackList.Add( onSendComplete );
 		}
 
+		List<UpdateProgressData.SessionData> sentSessions = new List<UpdateProgressData.SessionData>( LogData.sessions );
+		List<UpdateProgressData.PlayData> sentPlays = new List<UpdateProgressData.PlayData>( LogData.plays );
 		WebServiceManager.Instance.SendRequest( 	"Progress", 
 												   	"UpdateProgress", 
 												   	LogData, 
@@ -146,8 +157,9 @@ public class LoggingManager : SingletonMonoBehaviour<LoggingManager>
 														// kept and sent again next time.
 														if ( response[ "success" ].BoolValue )
 														{
-															// success: erase log data
-															mLogData = new UpdateProgressData();
+															// success: erase the log data that was sent
+															LogData.sessions.RemoveAll( sentSessions.Contains );
+															LogData.plays.RemoveAll( sentPlays.Contains );
 															UpdateProgressData.SaveToPrefs( mLogData );
 													   	}
 												   }
@@ -199,6 +211,8 @@ public class LoggingManager : SingletonMonoBehaviour<LoggingManager>
 		// update levels completed
 		if ( outcome == UpdateProgressData.PlayOutcome.Victory )
 			++mSessionLevelsCompleted;
+		PlayerPrefs.SetInt( LAST_SESSION_BOARDS_PLAYED, mSessionBoardsPlayed );
+		PlayerPrefs.SetInt( LAST_SESSION_LEVELS_COMPLETED, mSessionLevelsCompleted );
 
 		// compute duration
 		DateTime endTime = DateTime.Now;

@@ -359,7 +359,7 @@ public partial class M3Board : MonoBehaviour
 				// The post-increment lets twelve reshuffles run before the limit is hit. The break
 				// then leaves the board without a move, and the outcome is decided by the failure
 				// call above.
-				if (attempts++ > 10)
+				if (currentCandidates.size == 0 && attempts++ > 10)
 				{
 					if (hasFire)
 					{
@@ -697,7 +697,7 @@ public partial class M3Board : MonoBehaviour
 		// swap restrictions. Otherwise it is swapped back without costing a turn.
 		if ((matches != null && matches.size > 0) || powerUpMatch != null || IgnoreSwapRestrictions(targetSlot) || IgnoreSwapRestrictions(adjacentSlot))
 		{
-			if (IgnoreSwapRestrictions(targetSlot) || IgnoreSwapRestrictions(adjacentSlot))
+			if ((IgnoreSwapRestrictions(targetSlot) || IgnoreSwapRestrictions(adjacentSlot)) && ObjectiveController.Main != null)
 			{
 				ObjectiveController.Main.SpecialSwap = true;
 			}

@@ -686,11 +686,13 @@ public partial class M3Board : MonoBehaviour
                 slot.ConflictType = M3Slot.ConflictSlotType.Wound;
                 numWounds--;
             }
-            // The level fails as soon as no candidate slots remain, checked after every attempt.
+            // The level fails as soon as no candidate slots remain, checked after every attempt, and
+            // no more wounds are placed.
             if (GetCandidateSlots().size == 0)
             {
                 if (ObjectiveController.Main != null)
                     ObjectiveController.Main.FailLevel(false);
+                break;
             }
         }
     }

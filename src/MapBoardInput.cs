@@ -293,7 +293,7 @@ public class MapBoardInput : MonoBehaviour
 		// Moves the board so the given local point sits at the centre, scaled by the current board
 		// scale.
 		position							= new Vector3(-position.x * transform.localScale.x, -position.y * transform.localScale.y, transform.localPosition.z);
-		TweenTranslation(position, false);
+		TweenTranslation(position, ignoreClamp);
 	}
 
 	private Vector3 CalculateSlotPosition(GameObject slotObject)

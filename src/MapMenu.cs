@@ -50,7 +50,7 @@ public class MapMenu : MonoBehaviour
 			SaveData.SoundMuted	= 0;
 
 		FlurryManager.Instance.LogEvent("Drop-down Menu - Mute Sound Toggled",
-										new string[] { "Toggle = " + (SaveData.SoundMuted == 1 ? "Unmuted" : "Muted") });
+										new string[] { "Toggle = " + (SaveData.SoundMuted == 1 ? "Muted" : "Unmuted") });
         
 		ToggleSoundCheckmark();
 	}
@@ -63,7 +63,7 @@ public class MapMenu : MonoBehaviour
 			SaveData.MusicMuted	= 0;
 
 		FlurryManager.Instance.LogEvent("Drop-down Menu - Mute Music Toggled",
-										new string[] { "Toggle = " + (SaveData.MusicMuted == 1 ? "Unmuted" : "Muted") });
+										new string[] { "Toggle = " + (SaveData.MusicMuted == 1 ? "Muted" : "Unmuted") });
         
 		MusicController.Main.Mute(SaveData.MusicMuted == 1);
 		ToggleMusicCheckmark();

@@ -80,8 +80,9 @@ public class NoodleBackHandler : SingletonMonoBehaviour<NoodleBackHandler>
 			  chartboostUp = false;
 		};
 		
-		// BOOT_BASE sits at the bottom of the state stack.
+		// BOOT_BASE sits at the bottom of the state stack, with no handler.
 		this.setState(State.BOOT_BASE);
+		this.setBackButtonDelegateForState(null, State.BOOT_BASE);
 	}
 	
 	/// <summary>

@@ -66,9 +66,9 @@ public class PuzzlePackageManager : SingletonMonoBehaviour<PuzzlePackageManager>
 	// package update checking
 	private int checkPackageCount; // 'lock value' to return no events until all checked (see above)
 	/// <summary>
-	/// Null until the first package list arrives.
+	/// Empty until the first package list arrives.
 	/// </summary>
-	private string[] currentPackages; // the list of packages last retrieved
+	private string[] currentPackages = new string[ 0 ]; // the list of packages last retrieved
 
 	// keep track of loaded asset bundles
 	private Dictionary<string, AssetBundle> loadedAssetBundles = new Dictionary<string, AssetBundle>();
@@ -102,13 +102,14 @@ public class PuzzlePackageManager : SingletonMonoBehaviour<PuzzlePackageManager>
 			if ( exists )
 			{
 				PuzzlePackage package = GetPackage( packageName );
+				string localVersion = package != null ? package.version : null;
 				if ( Debug.isDebugBuild )
 				{
-					Debug.Log( "CheckPackageUpdate for " + packageName + ": " + "Local = " + package.version + " | Server = " + CreateVersionStringFromTimestamp( lastModified ) );
+					Debug.Log( "CheckPackageUpdate for " + packageName + ": " + "Local = " + localVersion + " | Server = " + CreateVersionStringFromTimestamp( lastModified ) );
 				}
 				// An update is needed only when the server file is newer than the local version
-				// timestamp.
-				onCheckPackageUpdate( GetTimestampFromVersionString( package.version ).ToUniversalTime() < lastModified.ToUniversalTime() );
+				// timestamp (none for a package not yet downloaded).
+				onCheckPackageUpdate( GetTimestampFromVersionString( localVersion ).ToUniversalTime() < lastModified.ToUniversalTime() );
 			}
 			else
 			{
@@ -182,7 +183,7 @@ public class PuzzlePackageManager : SingletonMonoBehaviour<PuzzlePackageManager>
 	public void CheckAllPackages()
 	{
 		// exit early if we are already checking downloads, but protect against outside scripted calls
-		if ( checkPackageCount > 0 )
+		if ( checkPackageCount != 0 )
 		{
 			return;
 		}
@@ -216,8 +217,10 @@ public class PuzzlePackageManager : SingletonMonoBehaviour<PuzzlePackageManager>
 
 	private PuzzlePackage GetPackage( string packageName )
 	{
-		// try to find a resource that contains the default package manifest
-		PuzzlePackage resourcePackage = Resources.Load<GameObject>( packageName + "/" + packageName ).GetComponent<PuzzlePackage>();
+		// try to find a resource that contains the default package manifest; a package only on the server has none
+		GameObject resource = Resources.Load<GameObject>( packageName + "/" + packageName );
+		PuzzlePackage resourcePackage = resource != null ? resource.GetComponent<PuzzlePackage>() : null;
+		string resourceVersion = resourcePackage != null ? resourcePackage.version : null;
 
 		// package has already been loaded
 		if ( loadedAssetBundles.ContainsKey( packageName ) )
@@ -232,11 +235,11 @@ public class PuzzlePackageManager : SingletonMonoBehaviour<PuzzlePackageManager>
 			PuzzlePackage bundledPackage = LoadPackage( packageName );
 			if ( Debug.isDebugBuild )
 			{
-				Debug.Log( "GetPackage for " + packageName + ": " + "Resource = " + resourcePackage.version + " | Download = " + bundledPackage.version );
+				Debug.Log( "GetPackage for " + packageName + ": " + "Resource = " + resourceVersion + " | Download = " + bundledPackage.version );
 			}
 			
 			// if resource version is later, unload bundle and return resource
-			if ( GetTimestampFromVersionString( bundledPackage.version ) > GetTimestampFromVersionString( resourcePackage.version ) )
+			if ( GetTimestampFromVersionString( bundledPackage.version ) > GetTimestampFromVersionString( resourceVersion ) )
 			{
 				return bundledPackage;
 			}
@@ -247,10 +250,10 @@ public class PuzzlePackageManager : SingletonMonoBehaviour<PuzzlePackageManager>
 		}
 		else if ( Debug.isDebugBuild )
 		{
-			Debug.Log( "GetPackage for " + packageName + ": " + "Resource = " + resourcePackage.version + " | Download = N/A" );
+			Debug.Log( "GetPackage for " + packageName + ": " + "Resource = " + resourceVersion + " | Download = N/A" );
 		}
 
-		// return resource version if no bundle or if newer than bundle
+		// return resource version (null if there is none) if no bundle or if newer than bundle
 		return resourcePackage;
 	}
 

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
 /// Static store of all local progress; every state change goes through Save(), which writes
@@ -89,8 +90,8 @@ public class SaveData
     
     public static void SaveScore(PuzzleData levelData, int score, bool shouldSave = true)
     {
-        // Throws KeyNotFoundException if the package has no entry yet; only packages restored by
-        // Load or added elsewhere are present.
+        // A package with no entry yet (never played here, or cleared by a reset) gets one.
+        if (!packageSaveData.ContainsKey(levelData.Package.name)) { packageSaveData.Add(levelData.Package.name, new PackageSaveData()); }
         if (packageSaveData[levelData.Package.name].LevelScores.ContainsKey(levelData.Level))
         {
             // Only a strictly higher score replaces the old one; an equal score returns early
@@ -123,8 +124,9 @@ public class SaveData
 
     public static void SaveStars(PuzzleData levelData, int stars, bool shouldSave = true)
     {
-        // Same rules as SaveScore: the package must exist, and only strictly more stars replace
-        // the stored count.
+        // Same rules as SaveScore: a missing package entry is added, and only strictly more stars
+        // replace the stored count.
+        if (!packageSaveData.ContainsKey(levelData.Package.name)) { packageSaveData.Add(levelData.Package.name, new PackageSaveData()); }
         if (packageSaveData[levelData.Package.name].LevelStars.ContainsKey(levelData.Level))
         {
             if (stars > packageSaveData[levelData.Package.name].LevelStars[levelData.Level])
@@ -439,7 +441,7 @@ public class SaveData
             return;
         }
         
-        DateTime nextLifeTime = DateTime.Parse(PlayerPrefs.GetString("nextLife"));
+        DateTime nextLifeTime = DateTime.Parse(PlayerPrefs.GetString("nextLife"), CultureInfo.InvariantCulture);
         
         // Grants one life per elapsed 1200-second step. For example, 50 minutes offline at 2 lives
         // gives 2 lives (at 20 and 40 minutes), leaving 4 lives and the next life 10 minutes away.
@@ -463,10 +465,9 @@ public class SaveData
 
     private static string DateTimeString(DateTime dateTime)
     {
-        // The fixed pattern uses the invariant ':' time separator, but DateTime.Parse in
-        // UpdateLives reads it with the current culture, so the date order has to match what that
-        // culture expects.
-        return dateTime.ToString("MM/dd/yyyy HH:mm:ss");
+        // Written and read back in UpdateLives with the invariant culture, whatever the device's
+        // date order and separators.
+        return dateTime.ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
     }
     
     public static void Save() {
@@ -847,9 +848,8 @@ public class SaveData
                         else {
                             package = PuzzlePackageManager.GetPackageByName(packageName);
                         }
-                        // Throws a NullReferenceException if the server names a package that is
-                        // not loaded locally.
-                        if (package.GetLevelData(entry["level"].IntValue) != null)
+                        // A package the server names that is not here is skipped.
+                        if (package != null && package.GetLevelData(entry["level"].IntValue) != null)
                         {
                             // Each call saves, so a long server response writes prefs once per
                             // score and once per star count.

@@ -23,5 +23,12 @@ public class BackKeyTests
 		NoodleBackHandler.SetStateWithDelegate(NoodleBackHandler.State.LEVEL, null);
 		Harness.Press(KeyCode.Escape);
 		Assert.Equal(1, title);
+
+		// Every handler popped: back at the boot state, back does nothing and nothing fails.
+		NoodleBackHandler.PopStack();
+		NoodleBackHandler.PopStack();
+		Harness.Press(KeyCode.Escape);
+		Assert.Equal(NoodleBackHandler.State.BOOT_BASE, NoodleBackHandler.GetState());
+		Assert.Empty(Engine.Exceptions);
 	}
 }

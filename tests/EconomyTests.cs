@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -200,28 +201,38 @@ public class EconomyTests
 	[Fact]
 	public void LivesRegenerateAcrossARestartUpToTheMaximum()
 	{
-		Start();
-		Assert.Equal(5, SaveData.Lives);
-		SaveData.Lives = 4;
-		Assert.InRange((DateTime.Parse(PlayerPrefs.GetString("nextLife")) - DateTime.Now).TotalSeconds, 1195, 1200);
-		SaveData.Lives = 2;
-		PlayerPrefs.SetString("nextLife", Stamp(-1230));
-		Harness.Restart();
-		Harness.Boot();
-		Assert.Equal(4, SaveData.Lives);
-		Assert.InRange(SaveData.RegenCounter, 1160, 1170);
+		// On a device whose dates are day first, with dots.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			Start();
+			Assert.Equal(5, SaveData.Lives);
+			SaveData.Lives = 4;
+			Assert.InRange((DateTime.Parse(PlayerPrefs.GetString("nextLife"), CultureInfo.InvariantCulture) - DateTime.Now).TotalSeconds, 1195, 1200);
+			SaveData.Lives = 2;
+			PlayerPrefs.SetString("nextLife", Stamp(-1230));
+			Harness.Restart();
+			Harness.Boot();
+			Assert.Equal(4, SaveData.Lives);
+			Assert.InRange(SaveData.RegenCounter, 1160, 1170);
 
-		PlayerPrefs.SetString("nextLife", Stamp(-100000));
-		Harness.Restart();
-		Harness.Boot();
-		Assert.Equal(5, SaveData.Lives);
+			PlayerPrefs.SetString("nextLife", Stamp(-100000));
+			Harness.Restart();
+			Harness.Boot();
+			Assert.Equal(5, SaveData.Lives);
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	static void Click(string path) => Harness.Do("click UI Root/" + path);
 	static bool On(string path) => Harness.Active("UI Root/" + path);
 	static string Text(string path) => Harness.Text("UI Root/" + path);
 	static string Log() => PlayerPrefs.GetString("UpdateProgressData");
-	static string Stamp(int seconds) => DateTime.Now.AddSeconds(seconds).ToString("MM/dd/yyyy HH:mm:ss");
+	static string Stamp(int seconds) => DateTime.Now.AddSeconds(seconds).ToString("MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
 	static bool Madness() => ObjectiveController.Main.MadnessStarted;
 	static PuzzleData Level(int n) => SingletonMonoBehaviour<SceneManager>.Instance.CurrentPackage.GetLevelData(n);
 

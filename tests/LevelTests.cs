@@ -200,6 +200,11 @@ public class LevelTests
 		Idle();
 		Assert.Equal(5, count('!'));
 		Assert.Equal(2, count('+'));
+
+		// The blood takes every gem: no slot is left for the new wound and the level fails.
+		Open(10, p => { for (int i = 0; i < 7; i++) p.layout[i] = "!!!!!!!!"; p.layout[7] = "aabafgwo"; p.Card.Cycles = 5000; p.Card.Type = CrisisCard.CardType.Bleed; p.Card.SpawnRate = 1; });
+		Swap();
+		Harness.Until(() => Harness.Active("UI Root/Results Panel/Fail"));
 	}
 
 	static void Launch()

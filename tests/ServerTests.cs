@@ -48,8 +48,14 @@ public class ServerTests : IDisposable
 	{
 		Harness.Start();
 		Serve();
+		Publish("Event1", Day(10), DateTime.UtcNow.AddHours(-1));
 		Harness.Boot();
 		int score = Win();
+		Harness.Until(() => UpdateProgressData.LoadFromPrefs().plays.Count == 0);
+		// A win of the event's level 1, as another device would log it.
+		LoggingManager.Instance.StartPlay(EventLevel1());
+		LoggingManager.Instance.EndPlay(700, 1, UpdateProgressData.PlayOutcome.Won, 5, 0);
+		LoggingManager.Instance.SendLogData();
 		Harness.Until(() => UpdateProgressData.LoadFromPrefs().plays.Count == 0);
 
 		Harness.Restart();
@@ -62,6 +68,7 @@ public class ServerTests : IDisposable
 		Harness.Do("click UI Root/Title/Facebook");
 		Harness.Until(() => SaveData.GetScore(Level1()) == score);
 		Assert.Equal(3, SaveData.GetStars(Level1()));
+		Assert.Equal(700, SaveData.GetScore(EventLevel1()));
 	}
 
 	[Fact]
@@ -89,21 +96,34 @@ public class ServerTests : IDisposable
 		Serve();
 		Harness.Restart();
 		Harness.Boot();
-		Assert.Single(UpdateProgressData.LoadFromPrefs().sessions);
+		UpdateProgressData.SessionData session = UpdateProgressData.LoadFromPrefs().sessions.Single();
+		Assert.Equal(2, session.boardsPlayed);
+		Assert.Equal(1, session.levelsCompleted);
 		Harness.Do("click UI Root/Title/Play");
 		Harness.Until(() => UpdateProgressData.LoadFromPrefs().sessions.Count == 0);
 		JObject stored = JObject.Parse(File.ReadAllText(Directory.GetFiles(server.ProgressFolder).Single()));
 		Assert.Equal(new[] { "won", "quit" }, stored["plays"].Select(play => (string)play["outcome"]));
 		Assert.Single(stored["sessions"]);
+
+		// That short session, with no play, is logged with no plays and no time before its start.
+		Harness.Restart();
+		Harness.Boot();
+		session = UpdateProgressData.LoadFromPrefs().sessions.Single();
+		Assert.Equal(0, session.boardsPlayed);
+		Assert.InRange(session.duration, 0, 60);
 	}
 
 	[Fact]
 	public void AnEventPackageIsCurrentWhileUnexpired()
 	{
 		Harness.Start();
+		Assert.Null(PuzzlePackageManager.Instance.CurrentEventPackage);
 		Serve();
 		Publish("Event1", Day(10), DateTime.UtcNow.AddHours(-1));
-		Harness.Boot();
+		Publish("Event3", Day(30), DateTime.UtcNow.AddHours(-1));
+		Program.Boot();
+		// A second check while the list is on its way is not run twice.
+		PuzzlePackageManager.Instance.CheckAllPackages();
 		PuzzlePackage current = null;
 		Harness.Until(() => (current = PuzzlePackageManager.Instance.CurrentEventPackage) != null);
 		Assert.Equal("Event1", current.name);
@@ -116,6 +136,13 @@ public class ServerTests : IDisposable
 		Harness.Boot();
 		Harness.Until(() => (current = PuzzlePackageManager.Instance.CurrentEventPackage) != null);
 		Assert.Equal("Event2", current.name);
+
+		// Then one that the game has no manifest of, only its download.
+		Publish("Event2", Day(-1), DateTime.UtcNow.AddDays(1));
+		Harness.Restart();
+		Harness.Boot();
+		Harness.Until(() => (current = PuzzlePackageManager.Instance.CurrentEventPackage) != null);
+		Assert.Equal("Event3", current.name);
 	}
 
 	[Fact]
@@ -182,6 +209,12 @@ public class ServerTests : IDisposable
 	static PuzzleData Level1()
 	{
 		return PuzzlePackageManager.GetPackageByName("Master").GetLevelData(1);
+	}
+
+	static PuzzleData EventLevel1()
+	{
+		Harness.Until(() => PuzzlePackageManager.Instance.CurrentEventPackage != null);
+		return PuzzlePackageManager.Instance.CurrentEventPackage.GetLevelData(1);
 	}
 
 	// <name>.unity3d on the server: Master's pages and levels under that name, modified then.
