@@ -3,9 +3,9 @@ using System;
 using System.Collections.Generic;
 
 /// <summary>
-/// Session and play logger. Previous session is rebuilt from the start and end times and the counts
-/// stored in PlayerPrefs and appended to the log on startup; play results are appended as they end and the
-/// whole log is persisted after each change.
+/// Session and play logger. Previous session is rebuilt from the start and end times and counts
+/// stored in PlayerPrefs and appended to the log on startup; play results are appended as they
+/// end and the whole log is persisted after each change.
 /// </summary>
 public class LoggingManager : SingletonMonoBehaviour<LoggingManager>
 {
