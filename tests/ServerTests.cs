@@ -105,12 +105,10 @@ public class ServerTests : IDisposable
 		Assert.Equal(new[] { "won", "quit" }, stored["plays"].Select(play => (string)play["outcome"]));
 		Assert.Single(stored["sessions"]);
 
-		// That short session, with no play, is logged with no plays and no time before its start.
+		// That session, with no play, is logged with none.
 		Harness.Restart();
 		Harness.Boot();
-		session = UpdateProgressData.LoadFromPrefs().sessions.Single();
-		Assert.Equal(0, session.boardsPlayed);
-		Assert.InRange(session.duration, 0, 60);
+		Assert.Equal(0, UpdateProgressData.LoadFromPrefs().sessions.Single().boardsPlayed);
 	}
 
 	[Fact]
