@@ -77,7 +77,6 @@ public class ServerTests : IDisposable
 		Harness.Start();
 		Harness.Boot();
 		Win();
-		Harness.Until(() => PlayerPrefs.HasKey("LastSessionEndTime"));
 		Assert.Equal("won", UpdateProgressData.LoadFromPrefs().plays.Single().outcome);
 		Assert.NotEmpty(UpdateProgressData.LoadFromPrefs().plays.Single().combos);
 		// A play quit before any move is logged with no combos.
