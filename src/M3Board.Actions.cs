@@ -12,19 +12,19 @@ public partial class M3Board : MonoBehaviour
 			BetterList<M3Slot> cacheAbove = new BetterList<M3Slot>();
 			BetterList<M3Slot> candidateIce = new BetterList<M3Slot>();
 			BetterList<M3Slot> fireSlots = new BetterList<M3Slot>();
-			BetterList<BetterList<M3Slot>> cacheHighlightArray = new BetterList<BetterList<M3Slot>>();
-			BetterList<M3Slot> _vaultSlots = new BetterList<M3Slot>();
+			BetterList<BetterList<M3Slot>> fireNeighbours = new BetterList<BetterList<M3Slot>>();
+			BetterList<M3Slot> vaultSlots = new BetterList<M3Slot>();
 			foreach (M3Slot current in action.Slots)
 			{
 				if (current.Active)
 				{
 					bool spreadsFire;
-					ProcessSlotClear(cacheAbove, candidateIce, _vaultSlots, clearSlots, current, action.IsColorBound, action.ColorBound, action.ClearOriginSlot, out spreadsFire, false, null);
+					ProcessSlotClear(cacheAbove, candidateIce, vaultSlots, clearSlots, current, action.IsColorBound, action.ColorBound, action.ClearOriginSlot, out spreadsFire, false, null);
 					if (spreadsFire)
 					{
 						fireSlots.Add(current);
 						BetterList<M3Slot> neighbours = new BetterList<M3Slot>();
-						cacheHighlightArray.Add(neighbours);
+						fireNeighbours.Add(neighbours);
 						M3Slot above = FindAdjacentSlot(current, Vector3.up);
 						if (above != null)
 						{
@@ -50,24 +50,24 @@ public partial class M3Board : MonoBehaviour
 			}
 			// A neighbour already cleared by the main pass is inactive by now and is skipped, so a
 			// slot next to two fires is cleared once.
-			for (int i = 0; i < cacheHighlightArray.size; i++)
+			for (int i = 0; i < fireNeighbours.size; i++)
 			{
-				for (int j = 0; j < cacheHighlightArray[i].size; j++)
+				for (int j = 0; j < fireNeighbours[i].size; j++)
 				{
-					if (cacheHighlightArray[i][j].Active)
+					if (fireNeighbours[i][j].Active)
 					{
 						bool neighbourFire;
 						// Fire spreads only after every slot in the action has been cleared.
-						// fireSlots[i] and cacheHighlightArray[i] are added together, so index i
+						// fireSlots[i] and fireNeighbours[i] are added together, so index i
 						// pairs each burning slot with its own neighbours. Ammo is only a
 						// placeholder colour here, because the colour bound is off.
-						ProcessSlotClear(cacheAbove, candidateIce, _vaultSlots, clearSlots, cacheHighlightArray[i][j], false, M3Slot.BasicSlotType.Ammo, action.ClearOriginSlot, out neighbourFire, true, fireSlots[i]);
+						ProcessSlotClear(cacheAbove, candidateIce, vaultSlots, clearSlots, fireNeighbours[i][j], false, M3Slot.BasicSlotType.Ammo, action.ClearOriginSlot, out neighbourFire, true, fireSlots[i]);
 					}
 				}
 			}
 			// Vaults hit by this action are dispersed alongside this clear, before the clear
 			// animation starts.
-			StartCoroutine(DisperseAllVaults(_vaultSlots, clearSlots));
+			StartCoroutine(DisperseAllVaults(vaultSlots, clearSlots));
 			if (action.ClearType == SlotAnimation.ClearType.Purge)
 			{
 				PurgeSlots(clearSlots, action.ClearOriginSlot);
@@ -321,7 +321,7 @@ public partial class M3Board : MonoBehaviour
 	/// </summary>
 	private BetterList<M3Slot> LineClear(M3Slot matchSlot, M3Slot.Shape shape, int range, int width)
 	{
-		BetterList<M3Slot> betterList = new BetterList<M3Slot>();
+		BetterList<M3Slot> targets = new BetterList<M3Slot>();
 		Vector2 slotBoardPosition = GetSlotBoardPosition(matchSlot);
 		if (shape == M3Slot.Shape.Horizontal)
 		{
@@ -333,7 +333,7 @@ public partial class M3Board : MonoBehaviour
 				{
 					if (j != 0 || i != 0)
 					{
-						M3Slot slot = FindAdjacentSlot(matchSlot, new Vector3((float)j, (float)i, 0f));
+						M3Slot slot = FindAdjacentSlot(matchSlot, new Vector3(j, i, 0f));
 						// NpcBrushClear is called for every offset, including offsets off the
 						// board, before the null check.
 						NpcBrushClear(slot);
@@ -343,11 +343,11 @@ public partial class M3Board : MonoBehaviour
 							bool hasJointTile = BoardOverlayer.Main.HasJointTile(slot, new AttachTile.Type[] { AttachTile.Type.Ice, AttachTile.Type.Brush });
 							bool isConflict = slot.Type == M3Slot.SlotType.Conflict;
 							bool isImprisoned = slot.AfflictionStatus == M3Slot.Affliction.Imprisoned;
-							if ((interactable || hasJointTile || isConflict || isImprisoned) && !betterList.Contains(slot))
+							if ((interactable || hasJointTile || isConflict || isImprisoned) && !targets.Contains(slot))
 							{
 								if (!slot.Indestructible)
 								{
-									betterList.Add(slot);
+									targets.Add(slot);
 								}
 							}
 						}
@@ -365,7 +365,7 @@ public partial class M3Board : MonoBehaviour
 				{
 					if (l != 0 || k != 0)
 					{
-						M3Slot slot = FindAdjacentSlot(matchSlot, new Vector3((float)k, (float)l, 0f));
+						M3Slot slot = FindAdjacentSlot(matchSlot, new Vector3(k, l, 0f));
 						NpcBrushClear(slot);
 						if (!(slot == null))
 						{
@@ -373,11 +373,11 @@ public partial class M3Board : MonoBehaviour
 							bool hasJointTile = BoardOverlayer.Main.HasJointTile(slot, new AttachTile.Type[] { AttachTile.Type.Ice, AttachTile.Type.Brush });
 							bool isConflict = slot.Type == M3Slot.SlotType.Conflict;
 							bool isImprisoned = slot.AfflictionStatus == M3Slot.Affliction.Imprisoned;
-							if ((interactable || hasJointTile || isConflict || isImprisoned) && !betterList.Contains(slot))
+							if ((interactable || hasJointTile || isConflict || isImprisoned) && !targets.Contains(slot))
 							{
 								if (!slot.Indestructible)
 								{
-									betterList.Add(slot);
+									targets.Add(slot);
 								}
 							}
 						}
@@ -385,7 +385,7 @@ public partial class M3Board : MonoBehaviour
 				}
 			}
 		}
-		return betterList;
+		return targets;
 	}
 
 	/// <summary>
@@ -394,14 +394,14 @@ public partial class M3Board : MonoBehaviour
 	/// </summary>
 	private BetterList<M3Slot> CrucibleSlash(M3Slot matchSlot, int range, int width, bool ignorePartyZombies = false)
 	{
-		BetterList<M3Slot> betterList = new BetterList<M3Slot>();
+		BetterList<M3Slot> targets = new BetterList<M3Slot>();
 		for (int i = -range; i <= range; i++)
 		{
 			for (int j = -((width - 1) / 2); j <= (width - 1) / 2; j++)
 			{
 				if (j != 0 || i != 0)
 				{
-					M3Slot slot = FindAdjacentSlot(matchSlot, new Vector3((float)j, (float)i, 0f));
+					M3Slot slot = FindAdjacentSlot(matchSlot, new Vector3(j, i, 0f));
 					NpcBrushClear(slot);
 					if (!(slot == null))
 					{
@@ -411,9 +411,9 @@ public partial class M3Board : MonoBehaviour
 						bool isImprisoned = slot.AfflictionStatus == M3Slot.Affliction.Imprisoned;
 						// When ignorePartyZombies is set, Crucible specials are kept out. Other
 						// specials are still included.
-						if ((interactable || hasJointTile || isConflict || isImprisoned) && !betterList.Contains(slot) && !slot.Indestructible && (!ignorePartyZombies || (!(slot.Type == M3Slot.SlotType.Special)|| slot.SpecialType != M3Slot.SpecialSlotType.Crucible)))
+						if ((interactable || hasJointTile || isConflict || isImprisoned) && !targets.Contains(slot) && !slot.Indestructible && (!ignorePartyZombies || (!(slot.Type == M3Slot.SlotType.Special)|| slot.SpecialType != M3Slot.SpecialSlotType.Crucible)))
 						{
-							betterList.Add(slot);
+							targets.Add(slot);
 						}
 					}
 				}
@@ -425,7 +425,7 @@ public partial class M3Board : MonoBehaviour
 			{
 				if (l != 0 || k != 0)
 				{
-					M3Slot slot = FindAdjacentSlot(matchSlot, new Vector3((float)k, (float)l, 0f));
+					M3Slot slot = FindAdjacentSlot(matchSlot, new Vector3(k, l, 0f));
 					NpcBrushClear(slot);
 					if (!(slot == null))
 					{
@@ -433,15 +433,15 @@ public partial class M3Board : MonoBehaviour
 						bool hasJointTile = BoardOverlayer.Main.HasJointTile(slot, new AttachTile.Type[] { AttachTile.Type.Ice, AttachTile.Type.Brush });
 						bool isConflict = slot.Type == M3Slot.SlotType.Conflict;
 						bool isImprisoned = slot.AfflictionStatus == M3Slot.Affliction.Imprisoned;
-						if ((interactable || hasJointTile || isConflict || isImprisoned) && !betterList.Contains(slot) && !slot.Indestructible && (!ignorePartyZombies || (!(slot.Type == M3Slot.SlotType.Special)|| slot.SpecialType != M3Slot.SpecialSlotType.Crucible)))
+						if ((interactable || hasJointTile || isConflict || isImprisoned) && !targets.Contains(slot) && !slot.Indestructible && (!ignorePartyZombies || (!(slot.Type == M3Slot.SlotType.Special)|| slot.SpecialType != M3Slot.SpecialSlotType.Crucible)))
 						{
-							betterList.Add(slot);
+							targets.Add(slot);
 						}
 					}
 				}
 			}
 		}
-		return betterList;
+		return targets;
 	}
 
 	/// <summary>
@@ -450,14 +450,14 @@ public partial class M3Board : MonoBehaviour
 	/// </summary>
 	private BetterList<M3Slot> Explosion(M3Slot matchSlot, int range)
 	{
-		BetterList<M3Slot> betterList = new BetterList<M3Slot>();
+		BetterList<M3Slot> targets = new BetterList<M3Slot>();
 		for (int i = -range; i <= range; i++)
 		{
 			for (int j = -range; j <= range; j++)
 			{
 				if (j != 0 || i != 0)
 				{
-					M3Slot slot = FindAdjacentSlot(matchSlot, new Vector3((float)i, (float)j, 0f));
+					M3Slot slot = FindAdjacentSlot(matchSlot, new Vector3(i, j, 0f));
 					NpcBrushClear(slot);
 					if (!(slot == null))
 					{
@@ -465,15 +465,15 @@ public partial class M3Board : MonoBehaviour
 						bool hasJointTile = BoardOverlayer.Main.HasJointTile(slot, new AttachTile.Type[] { AttachTile.Type.Ice, AttachTile.Type.Brush });
 						bool isConflict = slot.Type == M3Slot.SlotType.Conflict;
 						bool isImprisoned = slot.AfflictionStatus == M3Slot.Affliction.Imprisoned;
-						if ((interactable || hasJointTile || isConflict || isImprisoned) && !betterList.Contains(slot) && !slot.Indestructible)
+						if ((interactable || hasJointTile || isConflict || isImprisoned) && !targets.Contains(slot) && !slot.Indestructible)
 						{
-							betterList.Add(slot);
+							targets.Add(slot);
 						}
 					}
 				}
 			}
 		}
-		return betterList;
+		return targets;
 	}
 
 	/// <summary>
@@ -482,7 +482,7 @@ public partial class M3Board : MonoBehaviour
 	/// </summary>
 	private BetterList<M3Slot> CacheChain(M3Slot matchSlot, bool isColorBound, M3Slot.BasicSlotType colorBound)
 	{
-		BetterList<M3Slot> betterList = new BetterList<M3Slot>();
+		BetterList<M3Slot> targets = new BetterList<M3Slot>();
 		M3Slot.BasicSlotType basicSlotType = M3Slot.BasicSlotType.Ammo;
 		if (isColorBound)
 		{
@@ -504,13 +504,13 @@ public partial class M3Board : MonoBehaviour
 				bool hasJointTile = BoardOverlayer.Main.HasJointTile(slotsSortedByPosition[index], new AttachTile.Type[] { AttachTile.Type.Ice, AttachTile.Type.Brush });
 				bool isConflict = slotsSortedByPosition[index].Type == M3Slot.SlotType.Conflict;
 				bool isImprisoned = slotsSortedByPosition[index].AfflictionStatus == M3Slot.Affliction.Imprisoned;
-				if ((interactable || hasJointTile || isConflict || isImprisoned) && !betterList.Contains(slotsSortedByPosition[index]) && slotsSortedByPosition[index].Coloured && slotsSortedByPosition[index].BasicType == basicSlotType)
+				if ((interactable || hasJointTile || isConflict || isImprisoned) && !targets.Contains(slotsSortedByPosition[index]) && slotsSortedByPosition[index].Coloured && slotsSortedByPosition[index].BasicType == basicSlotType)
 				{
-					betterList.Add(slotsSortedByPosition[index]);
+					targets.Add(slotsSortedByPosition[index]);
 				}
 			}
 		}
-		return betterList;
+		return targets;
 	}
 
 	/// <summary>
@@ -519,7 +519,7 @@ public partial class M3Board : MonoBehaviour
 	/// </summary>
 	private BetterList<M3Slot> CacheGlobal(bool isColorBound, M3Slot.BasicSlotType colorBound)
 	{
-		BetterList<M3Slot> betterList = new BetterList<M3Slot>();
+		BetterList<M3Slot> targets = new BetterList<M3Slot>();
 		M3Slot[] slotsSortedByPosition = GetSlotsSortedByPosition(new Comparison<M3Slot>(this.CompareSlotPositionsForGlobalClear));
 		for (int i = 0; i < slotsSortedByPosition.Length; i++)
 		{
@@ -530,13 +530,13 @@ public partial class M3Board : MonoBehaviour
 				bool hasJointTile = BoardOverlayer.Main.HasJointTile(slot, new AttachTile.Type[] { AttachTile.Type.Ice, AttachTile.Type.Brush });
 				bool isConflict = slot.Type == M3Slot.SlotType.Conflict;
 				bool isImprisoned = slot.AfflictionStatus == M3Slot.Affliction.Imprisoned;
-				if ((interactable || hasJointTile || isConflict || isImprisoned) && !betterList.Contains(slot) && !slot.Indestructible && (!isColorBound || (slot.Coloured && slot.BasicType == colorBound)))
+				if ((interactable || hasJointTile || isConflict || isImprisoned) && !targets.Contains(slot) && !slot.Indestructible && (!isColorBound || (slot.Coloured && slot.BasicType == colorBound)))
 				{
-					betterList.Add(slot);
+					targets.Add(slot);
 				}
 			}
 		}
-		return betterList;
+		return targets;
 	}
 
     /// <summary>
@@ -560,29 +560,29 @@ public partial class M3Board : MonoBehaviour
         }
         for (int i = 0; i < numBonusTiles; i++)
         {
-            int tmpdbg = 0;
+            int attempts = 0;
 
             // In a tutorial, the first tile marked for this step becomes the special and the
             // method returns. Any remaining bonus tiles in this call are not placed.
             if (tutorial != null)
             {
-                foreach (M3Slot m in candidates)
+                foreach (M3Slot candidate in candidates)
                 {
-                    if (m.TutorialTile && m.TutorialStep == tutorialStep)
+                    if (candidate.TutorialTile && candidate.TutorialStep == tutorialStep)
                     {
-                        m.Type = M3Slot.SlotType.Special;
-                        m.SpecialType = type;
+                        candidate.Type = M3Slot.SlotType.Special;
+                        candidate.SpecialType = type;
 
-                        if (m.SpecialType == M3Slot.SpecialSlotType.Super)
+                        if (candidate.SpecialType == M3Slot.SpecialSlotType.Super)
                         {
-                            m.GoldType = (UnityEngine.Random.Range(0, 2) == 1 ? M3Slot.Shape.Horizontal : M3Slot.Shape.Vertical);
+                            candidate.GoldType = (UnityEngine.Random.Range(0, 2) == 1 ? M3Slot.Shape.Horizontal : M3Slot.Shape.Vertical);
                         }
 
                         // Platinum tiles start with one point of immunity.
-                        if (m.SpecialType == M3Slot.SpecialSlotType.Platinum)
-                            m.Immune = 1;
+                        if (candidate.SpecialType == M3Slot.SpecialSlotType.Platinum)
+                            candidate.Immune = 1;
 
-                        TweenScale scale = UITweener.Begin<TweenScale>(m.gameObject, 1f);
+                        TweenScale scale = UITweener.Begin<TweenScale>(candidate.gameObject, 1f);
                         scale.method = UITweener.Method.EaseInOut;
                         scale.delay = 0f;
                         scale.from = new Vector3(2, 2, 1);
@@ -595,17 +595,16 @@ public partial class M3Board : MonoBehaviour
 
             // Up to 51 random picks are made per tile. If every pick is rejected, that tile is not
             // placed.
-            while (tmpdbg++ <= 50)
+            while (attempts++ <= 50)
             {
                 if (candidates.size == 0)
                     break;
 
-                int slotIndex = UnityEngine.Random.Range(0, candidates.size);
-                M3Slot slot = candidates[slotIndex];
+                M3Slot slot = candidates[UnityEngine.Random.Range(0, candidates.size)];
                 
 
                 // cancel spawning in prison (but try anything last just in case something goes horribly wrong
-                if (slot.Type == M3Slot.SlotType.Special || slot.Type == M3Slot.SlotType.Conflict || BoardOverlayer.Main.HasJointTile(slot, new AttachTile.Type[] { AttachTile.Type.Prison }) && tmpdbg < 50)
+                if (slot.Type == M3Slot.SlotType.Special || slot.Type == M3Slot.SlotType.Conflict || BoardOverlayer.Main.HasJointTile(slot, new AttachTile.Type[] { AttachTile.Type.Prison }) && attempts < 50)
                 {
                     continue;
                 }
@@ -708,15 +707,15 @@ public partial class M3Board : MonoBehaviour
     public void PropagateConflictTile(M3Slot.ConflictSlotType type, int cycles = 1)
     {
         M3Slot[] slotsSortedByPosition = GetSlotsSortedByPosition();
-        BetterList<M3Slot> betterList = new BetterList<M3Slot>();
+        BetterList<M3Slot> hosts = new BetterList<M3Slot>();
         for (int i = 0; i < slotsSortedByPosition.Length; i++)
         {
             if (slotsSortedByPosition[i].Type == M3Slot.SlotType.Conflict && slotsSortedByPosition[i].ConflictType == type)
             {
-                betterList.Add(slotsSortedByPosition[i]);
+                hosts.Add(slotsSortedByPosition[i]);
             }
         }
-        if (betterList.size == 0)
+        if (hosts.size == 0)
         {
             return;
         }
@@ -724,7 +723,7 @@ public partial class M3Board : MonoBehaviour
         // call are not added as hosts, so they cannot spread again in the same call.
         for (int j = 0; j < cycles; j++)
         {
-            this.AttemptPropagation(betterList[UnityEngine.Random.Range(0, betterList.size)], type);
+            this.AttemptPropagation(hosts[UnityEngine.Random.Range(0, hosts.size)], type);
         }
         if (GetCandidateSlots().size == 0 && ObjectiveController.Main != null)
         {
@@ -780,7 +779,7 @@ public partial class M3Board : MonoBehaviour
         if (zombies.size > 0)
         {
             AudioController.Main.PlaySound("zombie_growl", false);
-            foreach (M3Slot current in zombies)
+            foreach (M3Slot zombie in zombies)
             {
                 // Each zombie waits for running animations before it moves, so the moves play one
                 // after another.
@@ -788,7 +787,7 @@ public partial class M3Board : MonoBehaviour
                 {
                     yield return new WaitForEndOfFrame();
                 }
-                AttemptZombieMove(current);
+                AttemptZombieMove(zombie);
             }
             StartCoroutine(CheckForSlotRefreshing());
             yield return new WaitForEndOfFrame();
@@ -797,19 +796,19 @@ public partial class M3Board : MonoBehaviour
                 yield return new WaitForEndOfFrame();
             }
             var deadFireZombies = new BetterList<M3Slot>();
-            foreach (M3Slot current in zombies)
+            foreach (M3Slot zombie in zombies)
             {
                 // Fire zombies aged 3 or more are removed after every zombie has moved and the
                 // board has settled.
-                if (current.ZombieType == HordeSpawnTile.ZombieType.Fire && current.FireZombieAge >= 3)
-                    deadFireZombies.Add(current);
+                if (zombie.ZombieType == HordeSpawnTile.ZombieType.Fire && zombie.FireZombieAge >= 3)
+                    deadFireZombies.Add(zombie);
             }
             if (deadFireZombies.size > 0)
             {
-                foreach (M3Slot current in deadFireZombies)
+                foreach (M3Slot deadZombie in deadFireZombies)
                 {
-                    AnimateSlotClear(current, 0f);
-                    current.Deactivate(0f);
+                    AnimateSlotClear(deadZombie, 0f);
+                    deadZombie.Deactivate(0f);
                 }
                 // Input is blocked while the follow-up board clears run and is allowed again once
                 // they finish.
