@@ -32,13 +32,13 @@ public partial class M3Board : MonoBehaviour
 					var adjacentSlot = GetSlotAtOffset(sortedSlots, x, y, -2, 0);
 					if (adjacentSlot != null)
 					{
-						var sideSlot = GetSlotAtOffset(sortedSlots, x, y, -3, 0);
+						var beyondSlot = GetSlotAtOffset(sortedSlots, x, y, -3, 0);
 						// A candidate is only recorded if the gap slot and the incoming slot can
 						// interact. Otherwise the swap would not be allowed, even though the
 						// colours line up.
-						if (CheckForSlotInteraction(adjacentSlot, sideSlot))
+						if (CheckForSlotInteraction(adjacentSlot, beyondSlot))
 						{
-							CheckPotentialSlotForCandidate(previousSlot, sideSlot, slot, candidateMatches);
+							CheckPotentialSlotForCandidate(previousSlot, beyondSlot, slot, candidateMatches);
 						}
 						var topSlot = GetSlotAtOffset(sortedSlots, x, y, -2, -1);
 						if (CheckForSlotInteraction(adjacentSlot, topSlot))
@@ -54,10 +54,10 @@ public partial class M3Board : MonoBehaviour
 					adjacentSlot = GetSlotAtOffset(sortedSlots, x, y, 1, 0);
 					if (adjacentSlot != null)
 					{
-						var sideSlot = GetSlotAtOffset(sortedSlots, x, y, 2, 0);
-						if (CheckForSlotInteraction(adjacentSlot, sideSlot))
+						var beyondSlot = GetSlotAtOffset(sortedSlots, x, y, 2, 0);
+						if (CheckForSlotInteraction(adjacentSlot, beyondSlot))
 						{
-							CheckPotentialSlotForCandidate(previousSlot, sideSlot, slot, candidateMatches);
+							CheckPotentialSlotForCandidate(previousSlot, beyondSlot, slot, candidateMatches);
 						}
 						var topSlot = GetSlotAtOffset(sortedSlots, x, y, 1, -1);
 						if (CheckForSlotInteraction(adjacentSlot, topSlot))
@@ -124,39 +124,39 @@ public partial class M3Board : MonoBehaviour
 					var adjacentSlot = GetSlotAtOffset(sortedSlots, x, y, 0, -2);
 					if (adjacentSlot != null)
 					{
-						var sideSlot = GetSlotAtOffset(sortedSlots, x, y, 0, -3);
-						if (CheckForSlotInteraction(adjacentSlot, sideSlot))
+						var beyondSlot = GetSlotAtOffset(sortedSlots, x, y, 0, -3);
+						if (CheckForSlotInteraction(adjacentSlot, beyondSlot))
 						{
-							CheckPotentialSlotForCandidate(previousSlot, sideSlot, slot, candidateMatches);
+							CheckPotentialSlotForCandidate(previousSlot, beyondSlot, slot, candidateMatches);
 						}
-						var topSlot = GetSlotAtOffset(sortedSlots, x, y, -1, -2);
-						if (CheckForSlotInteraction(adjacentSlot, topSlot))
+						var leftSlot = GetSlotAtOffset(sortedSlots, x, y, -1, -2);
+						if (CheckForSlotInteraction(adjacentSlot, leftSlot))
 						{
-							CheckPotentialSlotForCandidate(previousSlot, topSlot, slot, candidateMatches);
+							CheckPotentialSlotForCandidate(previousSlot, leftSlot, slot, candidateMatches);
 						}
-						var bottomSlot = GetSlotAtOffset(sortedSlots, x, y, 1, -2);
-						if (CheckForSlotInteraction(adjacentSlot, bottomSlot))
+						var rightSlot = GetSlotAtOffset(sortedSlots, x, y, 1, -2);
+						if (CheckForSlotInteraction(adjacentSlot, rightSlot))
 						{
-							CheckPotentialSlotForCandidate(previousSlot, bottomSlot, slot, candidateMatches);
+							CheckPotentialSlotForCandidate(previousSlot, rightSlot, slot, candidateMatches);
 						}
 					}
 					adjacentSlot = GetSlotAtOffset(sortedSlots, x, y, 0, 1);
 					if (adjacentSlot != null)
 					{
-						var sideSlot = GetSlotAtOffset(sortedSlots, x, y, 0, 2);
-						if (CheckForSlotInteraction(adjacentSlot, sideSlot))
+						var beyondSlot = GetSlotAtOffset(sortedSlots, x, y, 0, 2);
+						if (CheckForSlotInteraction(adjacentSlot, beyondSlot))
 						{
-							CheckPotentialSlotForCandidate(previousSlot, sideSlot, slot, candidateMatches);
+							CheckPotentialSlotForCandidate(previousSlot, beyondSlot, slot, candidateMatches);
 						}
-						var topSlot = GetSlotAtOffset(sortedSlots, x, y, -1, 1);
-						if (CheckForSlotInteraction(adjacentSlot, topSlot))
+						var leftSlot = GetSlotAtOffset(sortedSlots, x, y, -1, 1);
+						if (CheckForSlotInteraction(adjacentSlot, leftSlot))
 						{
-							CheckPotentialSlotForCandidate(previousSlot, topSlot, slot, candidateMatches);
+							CheckPotentialSlotForCandidate(previousSlot, leftSlot, slot, candidateMatches);
 						}
-						var bottomSlot = GetSlotAtOffset(sortedSlots, x, y, 1, 1);
-						if (CheckForSlotInteraction(adjacentSlot, bottomSlot))
+						var rightSlot = GetSlotAtOffset(sortedSlots, x, y, 1, 1);
+						if (CheckForSlotInteraction(adjacentSlot, rightSlot))
 						{
-							CheckPotentialSlotForCandidate(previousSlot, bottomSlot, slot, candidateMatches);
+							CheckPotentialSlotForCandidate(previousSlot, rightSlot, slot, candidateMatches);
 						}
 					}
 				}
@@ -170,15 +170,15 @@ public partial class M3Board : MonoBehaviour
 					var adjacentSlot = GetSlotAtOffset(sortedSlots, x, y, 0, -1);
 					if (adjacentSlot != null)
 					{
-						var topSlot = GetSlotAtOffset(sortedSlots, x, y, -1, -1);
-						if (CheckForSlotInteraction(adjacentSlot, topSlot))
+						var leftSlot = GetSlotAtOffset(sortedSlots, x, y, -1, -1);
+						if (CheckForSlotInteraction(adjacentSlot, leftSlot))
 						{
-							CheckPotentialSlotForCandidate(previousSlot2, topSlot, slot, candidateMatches);
+							CheckPotentialSlotForCandidate(previousSlot2, leftSlot, slot, candidateMatches);
 						}
-						var bottomSlot = GetSlotAtOffset(sortedSlots, x, y, 1, -1);
-						if (CheckForSlotInteraction(adjacentSlot, bottomSlot))
+						var rightSlot = GetSlotAtOffset(sortedSlots, x, y, 1, -1);
+						if (CheckForSlotInteraction(adjacentSlot, rightSlot))
 						{
-							CheckPotentialSlotForCandidate(previousSlot2, bottomSlot, slot, candidateMatches);
+							CheckPotentialSlotForCandidate(previousSlot2, rightSlot, slot, candidateMatches);
 						}
 					}
 				}
@@ -363,7 +363,7 @@ public partial class M3Board : MonoBehaviour
 				{
 					if (hasFire)
 					{
-						if (!Puzzle.Main.Card.ObjectiveMask[5] || !Puzzle.Main.Card.ClearTypeMask[5])
+						if (!Puzzle.Main.Card.ObjectiveMask[(int)PuzzleObjective.Type.Clear] || !Puzzle.Main.Card.ClearTypeMask[(int)PuzzleObjective.ClearType.Fire])
 						{
 							ObjectiveController.Main.WarningTooMuchFire();
 						}
@@ -442,14 +442,10 @@ public partial class M3Board : MonoBehaviour
 		{
 			if (slot.Type == M3Slot.SlotType.Special && slot.SpecialType == M3Slot.SpecialSlotType.VIP)
 			{
-				M3Slot left = FindAdjacentSlot(slot, Vector3.left);
-				CheckSlotAndWiggle(slot, left);
-				M3Slot right = FindAdjacentSlot(slot, Vector3.right);
-				CheckSlotAndWiggle(slot, right);
-				M3Slot up = FindAdjacentSlot(slot, Vector3.up);
-				CheckSlotAndWiggle(slot, up);
-				M3Slot down = FindAdjacentSlot(slot, Vector3.down);
-				CheckSlotAndWiggle(slot, down);
+				CheckSlotAndWiggle(slot, FindAdjacentSlot(slot, Vector3.left));
+				CheckSlotAndWiggle(slot, FindAdjacentSlot(slot, Vector3.right));
+				CheckSlotAndWiggle(slot, FindAdjacentSlot(slot, Vector3.up));
+				CheckSlotAndWiggle(slot, FindAdjacentSlot(slot, Vector3.down));
 			}
 		}
 	}
@@ -500,8 +496,7 @@ public partial class M3Board : MonoBehaviour
 			}
 			// Random.Range with integers excludes the upper bound, so this always picks a valid
 			// index.
-			CandidateMatch randomizedCandidate = currentCandidates[UnityEngine.Random.Range(0, currentCandidates.size)];
-			currentHintSlots = FindHintSlotsForCandidate(randomizedCandidate);
+			currentHintSlots = FindHintSlotsForCandidate(currentCandidates[UnityEngine.Random.Range(0, currentCandidates.size)]);
 			foreach (M3Slot slot in currentHintSlots)
 			{
 				//tween the slot alpha
@@ -647,8 +642,7 @@ public partial class M3Board : MonoBehaviour
 		                                   !bonusCascading)
 		{
 			M3Slot targetSlot = input.targetSlot;
-			Vector2 direction = input.inputDirection;
-			M3Slot adjacentSlot = FindAdjacentSlot(targetSlot, direction);
+			M3Slot adjacentSlot = FindAdjacentSlot(targetSlot, input.inputDirection);
 
 			if (CheckForValidSwap(targetSlot, adjacentSlot))
 			{
@@ -746,7 +740,7 @@ public partial class M3Board : MonoBehaviour
 		}
 		// The volume is the share of non-empty slots that are burning. For example, 6 fires among
 		// 48 filled slots gives 0.125.
-		AudioController.Main.ScaleLoopVolume("fire_loop", (float)burningCount / (float)slotCount);
+		AudioController.Main.ScaleLoopVolume("fire_loop", (float)burningCount / slotCount);
 	}
 
 	private void DouseFire(BetterList<M3Slot> waterSlots, BetterList<M3Slot> clearSlots)
