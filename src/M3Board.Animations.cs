@@ -267,7 +267,7 @@ public partial class M3Board : MonoBehaviour
 			bounce1.Positions[0] = tween.Positions[tween.Positions.Length - 1];
 			// The bounce peak is 0.25 * 90 = 22.5 units above the landing point. bounce2 must
 			// start from this same offset.
-			bounce1.Positions[1] = tween.Positions[tween.Positions.Length - 1] + (0.25f * 90f) * Vector3.up;
+			bounce1.Positions[1] = tween.Positions[tween.Positions.Length - 1] + (0.25f * SLOT_SIZE) * Vector3.up;
 			bounce1.Speed = COLLAPSE_BOUNCE_SPEED;
 			bounce1.method = UITweener.Method.EaseOut;
 			bounce1.delay = tween.duration + tween.delay;
@@ -275,7 +275,7 @@ public partial class M3Board : MonoBehaviour
 			// - Down
 			TweenPath bounce2 = slot.gameObject.AddComponent<TweenPath>();
 			bounce2.Positions = new Vector3[2];
-			bounce2.Positions[0] = tween.Positions[tween.Positions.Length - 1] + (0.25f * 90f) * Vector3.up;
+			bounce2.Positions[0] = tween.Positions[tween.Positions.Length - 1] + (0.25f * SLOT_SIZE) * Vector3.up;
 			bounce2.Positions[1] = tween.Positions[tween.Positions.Length - 1];
 			bounce2.Speed = COLLAPSE_BOUNCE_SPEED;
 			bounce2.method = UITweener.Method.EaseIn;
@@ -495,10 +495,10 @@ public partial class M3Board : MonoBehaviour
 				targetAnimation = BoardAnimationController.Main.AddAnimation("shrapnel", bossTargetAnimation.clearOriginSlot.transform.localPosition, 0f, false, "FirebossAnimations");
 			}
 
-			TweenPosition rockTween = TweenPosition.Begin(targetAnimation.gameObject, 0.15f, slot.transform.localPosition);
-			rockTween.method = UITweener.Method.EaseIn;
-			rockTween.delay = 0f;
-			rockTween.style = UITweener.Style.Once;
+			TweenPosition projectileTween = TweenPosition.Begin(targetAnimation.gameObject, 0.15f, slot.transform.localPosition);
+			projectileTween.method = UITweener.Method.EaseIn;
+			projectileTween.delay = 0f;
+			projectileTween.style = UITweener.Style.Once;
 
 			Vector3 delta = slot.transform.localPosition - bossTargetAnimation.clearOriginSlot.transform.localPosition;
 			float rotationAngle;
@@ -515,7 +515,7 @@ public partial class M3Board : MonoBehaviour
 
 			// Boss projectiles do not touch animationWaitCounter or clear their target.
 			// FinishBossTarget only ends the sprite.
-			StartCoroutine(FinishBossTarget(targetAnimation, slot, 0.15f, rockTween));
+			StartCoroutine(FinishBossTarget(targetAnimation, slot, 0.15f, projectileTween));
 		}
 
 		AudioController.Main.PlaySound("match5_clear");
