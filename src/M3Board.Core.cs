@@ -1380,15 +1380,15 @@ public partial class M3Board : MonoBehaviour
 		StopVIPWiggles();
 		minTurnDelay = true;
 		StartCoroutine(MinimumTurnDelay(MIN_TURN_DELAY));
-		ObjectiveController oc = ObjectiveController.Main;
-		if (oc != null)
+		ObjectiveController controller = ObjectiveController.Main;
+		if (controller != null)
 		{
-			if ((oc.GemsClearedThisTurn || oc.SpecialSwap) && !oc.MadnessStarted)
+			if ((controller.GemsClearedThisTurn || controller.SpecialSwap) && !controller.MadnessStarted)
 			{
 				Bleed(Puzzle.Main.Card);
 			}
 			mBloodCleared = false;
-			oc.EndOfTurn();
+			controller.EndOfTurn();
 		}
 	}
 
