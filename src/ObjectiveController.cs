@@ -279,8 +279,8 @@ public class ObjectiveController : MonoBehaviour
 			
 			// Star markers are placed at their goal's fraction of the third goal. Example: goals
 			// 1000, 2000, 4000 give offsets 0.25 and 0.5.
-			star1_anchor_comp.relativeOffset = new Vector2((float)mPuzzleCard.starGoals[0]/(float)mPuzzleCard.starGoals[2], 0);
-			star2_anchor_comp.relativeOffset = new Vector2((float)mPuzzleCard.starGoals[1]/(float)mPuzzleCard.starGoals[2], 0);
+			star1_anchor_comp.relativeOffset = new Vector2((float)mPuzzleCard.starGoals[0]/mPuzzleCard.starGoals[2], 0);
+			star2_anchor_comp.relativeOffset = new Vector2((float)mPuzzleCard.starGoals[1]/mPuzzleCard.starGoals[2], 0);
 		}
 		
 		LoadPuzzle();
@@ -314,7 +314,7 @@ public class ObjectiveController : MonoBehaviour
 		AudioController.Main.PlayMusic("puzzle_music");
 		
 		UITexture display = GameObject.Find("Background Display").GetComponent<UITexture>();
-		display.mainTexture = (Texture)Resources.Load<Texture2D>("Background/" + mPuzzleCard.levelBackgroundArtName);
+		display.mainTexture = Resources.Load<Texture2D>("Background/" + mPuzzleCard.levelBackgroundArtName);
 	}
 	
 	IEnumerator FirstFrameTutorialStep()
@@ -471,7 +471,7 @@ public class ObjectiveController : MonoBehaviour
 			// Tier rises by one once the running gem count passes each multiple of three. Example:
 			// gems 1 to 3 stay at tier 1, gem 4 gives tier 2, gem 7 gives tier 3. The count and
 			// tier are reset only in EndOfTurn, so chained clears in one turn keep climbing.
-			if (((float)cascadeGemCount / 3f) > cascadeTier)
+			if (cascadeGemCount / 3f > cascadeTier)
 			{
 				cascadeTier++;
 			}
@@ -649,24 +649,24 @@ public class ObjectiveController : MonoBehaviour
 		// search for true ScoreDisplay token
 		//   set if found, set flag to true
 		
-		bool m3Found = false;
-		M3Slot m3Display = null;
+		bool displayFound = false;
+		M3Slot displaySlot = null;
 		foreach(M3Slot m3slot in slots)
 		{
 			if(m3slot.ScoreDisplay)
 			{
 				m3slot.ScoreDisplay = false;
-				m3Found = true;
-				m3Display = m3slot;
+				displayFound = true;
+				displaySlot = m3slot;
 				break;
 			}
 		}
 		
-		if(!m3Found)
+		if(!displayFound)
 		{
 			// When no slot is flagged for the score popup, the middle slot of the group is used;
 			// an empty slots array would throw here.
-			m3Display = slots[slots.Length/2];
+			displaySlot = slots[slots.Length/2];
 		}
 		
 		if (mPuzzleCard.ObjectiveMask[(int)PuzzleObjective.Type.Score]) // show groupscore
@@ -680,14 +680,14 @@ public class ObjectiveController : MonoBehaviour
 					Objective cell = objectiveCells[i];
 					if(cell.Score < objective.goal)
                     {
-						BoardIndicatorLayer.Main.DisplayScoreObjective(m3Display, groupScore.ToString(), CascadeScaleTranslation(cascadeTier), delegate()
+						BoardIndicatorLayer.Main.DisplayScoreObjective(displaySlot, groupScore.ToString(), CascadeScaleTranslation(cascadeTier), delegate()
 						{
 							cell.Score += groupScore;
 						});
 					}
                     else
                     {
-						BoardIndicatorLayer.Main.DisplayScore(m3Display, groupScore.ToString(), CascadeScaleTranslation(cascadeTier));
+						BoardIndicatorLayer.Main.DisplayScore(displaySlot, groupScore.ToString(), CascadeScaleTranslation(cascadeTier));
 					}
 					
 					// append boss kill scores if any
@@ -718,7 +718,7 @@ public class ObjectiveController : MonoBehaviour
 					cell.Score = objective.progress;
 				}
 			}
-			BoardIndicatorLayer.Main.DisplayScore(m3Display, groupScore.ToString(), CascadeScaleTranslation(cascadeTier));
+			BoardIndicatorLayer.Main.DisplayScore(displaySlot, groupScore.ToString(), CascadeScaleTranslation(cascadeTier));
 		}
 		
 		gemsClearedThisTurn = true;
@@ -791,12 +791,12 @@ public class ObjectiveController : MonoBehaviour
 			ProcessActivePuzzle();
 			
 			// process for Winters protectors
-			Dictionary<M3Slot, M3Slot> puzzProtects = M3Board.Main.GetProtectorTargets(255);
+			Dictionary<M3Slot, M3Slot> protectorTargets = M3Board.Main.GetProtectorTargets(255);
 			bool NPCHasAction = false;
 			
-			foreach(M3Slot key in puzzProtects.Keys)
+			foreach(M3Slot protector in protectorTargets.Keys)
             {
-				if(puzzProtects[key] != null && key.SlotMobStatus != M3Slot.MobStatus.Tapped)
+				if(protectorTargets[protector] != null && protector.SlotMobStatus != M3Slot.MobStatus.Tapped)
                 {
 					NPCHasAction = true;
 					break;
@@ -1335,7 +1335,7 @@ public class ObjectiveController : MonoBehaviour
 		actionLock = true;
 	
 		// EARN LIFE IF UNDER 5
-		if(SaveData.Lives < 5)
+		if(SaveData.Lives < SaveData.LIFE_MAXIMUM)
 		{
 			SaveData.Lives++;
 		}
@@ -1697,7 +1697,7 @@ public class ObjectiveController : MonoBehaviour
 	void UpdateProgressBar()
 	{
 		// Fill is score over the third star goal; it is not clamped here.
-		progressBar.fillAmount = (float)score/(float)mPuzzleCard.starGoals[2];
+		progressBar.fillAmount = (float)score/mPuzzleCard.starGoals[2];
 		
 		// Each star plays once per level; star_reached is created in Start, so this assumes Start
 		// ran before the first Update.
