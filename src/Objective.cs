@@ -257,17 +257,17 @@ public class Objective : MonoBehaviour
                 animator.runtimeAnimatorController = M3Slot.GetAnimationController("FirebossAnimations");
                 animator.Play("fireboss_zombie");
                 sprite.transform.localScale = new Vector3(0.25f, 0.25f, 1);
-                UIAnchor kug = sprite.GetComponent<UIAnchor>();
+                UIAnchor anchor = sprite.GetComponent<UIAnchor>();
                 // Each call shifts the anchor by another 5 pixels, so calling LoadModel twice on a
                 // boss goal moves the icon twice.
-                kug.pixelOffset = new Vector2(kug.pixelOffset.x - 5, kug.pixelOffset.y - 5);
+                anchor.pixelOffset = new Vector2(anchor.pixelOffset.x - 5, anchor.pixelOffset.y - 5);
             }else if (ice)
             {
                 animator.runtimeAnimatorController = M3Slot.GetAnimationController("MinibossAnimations");
                 animator.Play("miniboss_zombie");
                 sprite.transform.localScale = new Vector3(0.25f, 0.25f, 1);
-                UIAnchor kug = sprite.GetComponent<UIAnchor>();
-                kug.pixelOffset = new Vector2(kug.pixelOffset.x - 5, kug.pixelOffset.y - 5);
+                UIAnchor anchor = sprite.GetComponent<UIAnchor>();
+                anchor.pixelOffset = new Vector2(anchor.pixelOffset.x - 5, anchor.pixelOffset.y - 5);
             } else {
 		        animator.runtimeAnimatorController = M3Slot.GetAnimationController("BossAnimations");
 		        animator.Play("boss_zombie");

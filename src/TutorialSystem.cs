@@ -19,10 +19,10 @@ public class TutorialSystem : MonoBehaviour {
 	}
 
 	public void Command(string code) {
-		foreach(Transform piece in transform) {
-			TutorialPiece tp = piece.gameObject.GetComponent<TutorialPiece>();
-			if(tp != null) {
-				tp.Command(code);
+		foreach(Transform child in transform) {
+			TutorialPiece piece = child.gameObject.GetComponent<TutorialPiece>();
+			if(piece != null) {
+				piece.Command(code);
 			}
 		}
 	}
