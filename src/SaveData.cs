@@ -384,10 +384,9 @@ public class SaveData
     private static void UpgradePowerUpLimit(string item)
     {
         int current = GetPowerUpLimit(item);
-        int limit = BACKPACK_UPGRADE_LIMIT;
         // Every upgrade sets the limit to BACKPACK_UPGRADE_LIMIT (999) outright, so a second
         // upgrade leaves limits unchanged.
-        SetPowerUpLimit(item, limit);
+        SetPowerUpLimit(item, BACKPACK_UPGRADE_LIMIT);
     }
 
     public static void ClaimDeal(string item)
@@ -551,7 +550,7 @@ public class SaveData
         OneTimeDeals.Clear();
         Credits = 0;
         // Goes through the Lives setter, which also saves, before the power-up limits are reset.
-        Lives = 5;
+        Lives = LIFE_MAXIMUM;
         CapacityUpgrades = 0;
         SetPowerUpLimit("pu_game_hammer", PowerUps.DefaultCapacityForPowerupID("pu_game_hammer"));
         SetPowerUpLimit("pu_game_grenade", PowerUps.DefaultCapacityForPowerupID("pu_game_grenade"));
@@ -653,27 +652,27 @@ public class SaveData
         {
             sdPackages[i] = packages[i];
 
-            int[] key = new int[levelList[packages[i]].size];
-            int[] value = new int[scoreList[packages[i]].size];
-            int[] star = new int[starList[packages[i]].size];
+            int[] levelIds = new int[levelList[packages[i]].size];
+            int[] scores = new int[scoreList[packages[i]].size];
+            int[] stars = new int[starList[packages[i]].size];
 
             for (int j = 0; j < (scoreList[packages[i]]).size; j++)
             {
-                key[j] = levelList[packages[i]][j];
-                value[j] = scoreList[packages[i]][j];
+                levelIds[j] = levelList[packages[i]][j];
+                scores[j] = scoreList[packages[i]][j];
             }
             for (int j = 0; j < starList[packages[i]].size; j++)
             {
-                star[j] = starList[packages[i]][j];
+                stars[j] = starList[packages[i]][j];
             }
 
             // The "Master" package uses unprefixed keys and every other package uses "<name>_"
             // keys; LoadPref must use the same naming.
-            if (PlayerPrefsX.SetIntArray(packages[i] == "Master" ? "levelIDs" : packages[i] + "_levelIDs", key)) { }
+            if (PlayerPrefsX.SetIntArray(packages[i] == "Master" ? "levelIDs" : packages[i] + "_levelIDs", levelIds)) { }
 
-            if (PlayerPrefsX.SetIntArray(packages[i] == "Master" ? "levelScores" : packages[i] + "_levelScores", value)) { }
+            if (PlayerPrefsX.SetIntArray(packages[i] == "Master" ? "levelScores" : packages[i] + "_levelScores", scores)) { }
 
-            if (PlayerPrefsX.SetIntArray(packages[i] == "Master" ? "levelStars" : packages[i] + "_levelStars", star)) { }
+            if (PlayerPrefsX.SetIntArray(packages[i] == "Master" ? "levelStars" : packages[i] + "_levelStars", stars)) { }
         }
 
         if (PlayerPrefsX.SetStringArray("savedPackages", sdPackages)) { }
