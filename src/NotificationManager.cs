@@ -57,7 +57,7 @@ public class NotificationManager : SingletonMonoBehaviour<NotificationManager> {
 			case NotificationType.FullLives:
 				// Twenty minutes per missing life, up to five. With 3 lives this is (5-3)*20*60 =
 				// 2400 seconds.
-				secondsFromNow = (5 - (int)SaveData.Lives) * 20 * 60;
+				secondsFromNow = (SaveData.LIFE_MAXIMUM - SaveData.Lives) * SaveData.LIFE_REGEN_SECONDS;
 				subtitle = "Your Lives are full again!";
 				break;
 			default:
@@ -99,7 +99,7 @@ public class NotificationManager : SingletonMonoBehaviour<NotificationManager> {
 	}
 	
 	
-	void RemoteNotificationReceived (string obj) {
+	void RemoteNotificationReceived (string extraData) {
 	}
 	
 }
