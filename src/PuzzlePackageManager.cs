@@ -52,9 +52,7 @@ public class PuzzlePackageManager : SingletonMonoBehaviour<PuzzlePackageManager>
 				currentEventPackages.Sort( ( PuzzlePackage x, PuzzlePackage y ) =>
 				{
 					// Note: when doing comparisons on DateTime, you must use .ToUniveresalTime() or time zone information is thrown out!
-					DateTime dateTimeX = x.GetExpirationDate();
-					DateTime universalTimeZoneX = dateTimeX.ToUniversalTime();
-					return universalTimeZoneX.CompareTo( y.GetExpirationDate().ToUniversalTime() );
+					return x.GetExpirationDate().ToUniversalTime().CompareTo( y.GetExpirationDate().ToUniversalTime() );
 				});
 			}
 
@@ -225,8 +223,7 @@ public class PuzzlePackageManager : SingletonMonoBehaviour<PuzzlePackageManager>
 		// package has already been loaded
 		if ( loadedAssetBundles.ContainsKey( packageName ) )
 		{
-			PuzzlePackage bundledPackage = ( PuzzlePackage )loadedAssetBundles[ packageName ].mainAsset;
-			return bundledPackage;
+			return ( PuzzlePackage )loadedAssetBundles[ packageName ].mainAsset;
 		}
 
 		// if local (remote) asset bundle exists, try to load it
@@ -268,7 +265,7 @@ public class PuzzlePackageManager : SingletonMonoBehaviour<PuzzlePackageManager>
 			using ( FileStream stream = File.OpenRead( packagePath ) )
 			{
 				bytes = new byte[ stream.Length ];
-				stream.Read( bytes, 0, ( int )bytes.Length );
+				stream.Read( bytes, 0, bytes.Length );
 			}
 
 			// Bundles are cached per name; loading the same name twice would fail.
@@ -327,11 +324,11 @@ public class PuzzlePackageManager : SingletonMonoBehaviour<PuzzlePackageManager>
 		return timestamp;
 	}
 
-	public static string CreateVersionStringFromTimestamp( System.DateTime version )
+	public static string CreateVersionStringFromTimestamp( System.DateTime timestamp )
 	{
 		// RFC1123 format in UTC, e.g. "Mon, 01 Jan 2024 00:00:00 GMT";
 		// GetTimestampFromVersionString parses it back, returning MinValue on failure.
-		return version.ToUniversalTime().ToString( "r" );
+		return timestamp.ToUniversalTime().ToString( "r" );
 	}
 }
 
