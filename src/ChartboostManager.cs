@@ -87,8 +87,8 @@ public class ChartboostManager : SingletonMonoBehaviour<ChartboostManager> {
     /// <summary>
     /// Callback for when an interstitial ad is displayed.
     /// </summary>
-    /// <param name="obj">Object.</param>
-    private void DidDisplayInterstitial(CBLocation obj) {
+    /// <param name="location">The ad location.</param>
+    private void DidDisplayInterstitial(CBLocation location) {
         // Set and cleared only by the SDK callbacks subscribed in Init.
         displayingInterstitial=true;
     }
@@ -96,8 +96,8 @@ public class ChartboostManager : SingletonMonoBehaviour<ChartboostManager> {
     /// <summary>
     /// Callback for when an interstitial ad is dismissed.
     /// </summary>
-    /// <param name="obj">Object.</param>
-    private void DidDismissInterstitial(CBLocation obj) {
+    /// <param name="location">The ad location.</param>
+    private void DidDismissInterstitial(CBLocation location) {
         displayingInterstitial=false;
     }
 

@@ -245,7 +245,7 @@ public class LoggingManager : SingletonMonoBehaviour<LoggingManager>
 		UpdateProgressData.ComboData comboData = null;
 		// Combos are keyed by the pair of tile counts; a repeated pair increments the existing
 		// entry instead of adding a duplicate.
-		for ( int i = 0, f = mPlayCombos.Count; i < f; ++i )
+		for ( int i = 0, count = mPlayCombos.Count; i < count; ++i )
 		{
 			// look for an existing combo of equal first and second order tile counts
 			if ( mPlayCombos[ i ].firstOrderTiles == normalTileCount && mPlayCombos[ i ].secondOrderTiles == specialTileCount )

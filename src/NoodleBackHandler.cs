@@ -43,22 +43,22 @@ public class NoodleBackHandler : SingletonMonoBehaviour<NoodleBackHandler>
 	/// The state and its handler are pushed together because PopStack pops both. This keeps the
 	/// stacks paired by position.
 	/// </summary>
-	public static void SetStateWithDelegate(State state, BackDelegate delegit)
+	public static void SetStateWithDelegate(State state, BackDelegate backDelegate)
 	{
 		Instance.setState(state);
-		Instance.setBackButtonDelegateForState(delegit, state);
+		Instance.setBackButtonDelegateForState(backDelegate, state);
 	}
 	
 	void Update ()
     {
-		State nowState = this.getState();
-		BackDelegate nowDele = delegateStack.Peek();
+		State currentState = this.getState();
+		BackDelegate currentDelegate = delegateStack.Peek();
 		
 		// Back is ignored while a Chartboost interstitial is on screen or when the top handler is
 		// null.
-		if(Input.GetKeyUp(KeyCode.Escape) && (nowDele != null) && !chartboostUp) {
+		if(Input.GetKeyUp(KeyCode.Escape) && (currentDelegate != null) && !chartboostUp) {
 			Debug.Log("********NoodleBackHandler back pressed");
-			nowDele();
+			currentDelegate();
 			Debug.Log("Final State: "+getState().ToString());
 		}
 	}
@@ -119,8 +119,8 @@ public class NoodleBackHandler : SingletonMonoBehaviour<NoodleBackHandler>
 		this.stateStack.Push(state);
 	}
 	
-	void setBackButtonDelegateForState(BackDelegate delegit, State state)
+	void setBackButtonDelegateForState(BackDelegate backDelegate, State state)
     {
-		this.delegateStack.Push(delegit);
+		this.delegateStack.Push(backDelegate);
 	}
 }

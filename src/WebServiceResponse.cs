@@ -31,8 +31,8 @@ public class WebServiceResponse : IEnumerable<WebServiceResponse>
 	{
 		get
 		{
-			JObject obj = token as JObject;
-			return new WebServiceResponse( obj != null ? obj[ key ] : null );
+			JObject jsonObject = token as JObject;
+			return new WebServiceResponse( jsonObject != null ? jsonObject[ key ] : null );
 		}
 	}
 
