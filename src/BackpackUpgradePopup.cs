@@ -42,8 +42,7 @@ public class BackpackUpgradePopup : SingletonPopup<BackpackUpgradePopup> {
         popup.upgradeCapacityLabel1.text=(SaveData.GetPowerUpLimit("pu_game_hammer")+PowerUps.DefaultCapacityForPowerupID("pu_game_hammer")).ToString();
         popup.upgradeCapacityLabel2.text=(SaveData.GetPowerUpLimit("pu_game_grenade")+PowerUps.DefaultCapacityForPowerupID("pu_game_grenade")).ToString();
         popup.upgradeCapacityLabel3.text=(SaveData.GetPowerUpLimit("pu_game_reinforce")+PowerUps.DefaultCapacityForPowerupID("pu_game_reinforce")).ToString();
-        // The cost shown here is fixed text; it is not tied to any purchase price in this code.
-        popup.upgradeCostLabel.text=30.ToString();
+        popup.upgradeCostLabel.text=CurrencyManager.CAPACITY_UPGRADE_COST.ToString();
         NGUITools.SetActive(popup.noThanksLabel.gameObject,!notifyDrop);
         NGUITools.SetActive(popup.dropLabel.gameObject,notifyDrop);
         NGUITools.SetActive(popup.dropSprite.gameObject,notifyDrop);

@@ -16,8 +16,8 @@ public class GetMoreLives : MonoBehaviour {
 	/// </summary>
 	void Update(){
 		SaveData.UpdateLives();
-		foreach(GameObject go in timerObjects){
-			NGUITools.SetActive(go, SaveData.Lives < 5);
+		foreach(GameObject timerObject in timerObjects){
+			NGUITools.SetActive(timerObject, SaveData.Lives < SaveData.LIFE_MAXIMUM);
 		}
 		
 		// RegenCounter is in seconds, shown as MM:SS; for example, 125 shows as 02:05.
@@ -32,7 +32,7 @@ public class GetMoreLives : MonoBehaviour {
 		
 		if(SaveData.Lives <= 0){
 			titleLabel.text = "No More Lives";
-		} else if(SaveData.Lives >= 5) {
+		} else if(SaveData.Lives >= SaveData.LIFE_MAXIMUM) {
 			titleLabel.text = "Lives Full";
 		} else if(SaveData.Lives == 1) {
 			titleLabel.text = "1 Life Left";
@@ -40,7 +40,7 @@ public class GetMoreLives : MonoBehaviour {
 			titleLabel.text = SaveData.Lives.ToString() + " Lives Left";
 		}
 		
-		coinLabel.text = 10.ToString();
+		coinLabel.text = CurrencyManager.EXTRA_LIVES_COST.ToString();
 		
 		notificationToggleSprite.spriteName = NotificationManager.Instance.NotificationsEnabled ? "icon_bell" : "icon_bell_off";
 	}

@@ -22,19 +22,19 @@ public class PreResultsPanel:MonoBehaviour {
 			titleLabel.text = "YOU ARE OUT OF MOVES!";
 			freeMovesLabel.text = "GET " + 3.ToString() + " FREE MOVES";
 			buyMovesLabel.text = "BUY " + 10.ToString() + " MORE MOVES";
-			buyCostLabel.text = 10.ToString();
+			buyCostLabel.text = CurrencyManager.EXTRA_MOVES_COST.ToString();
 		}else if(limitType == LimitType.Time) {
 			titleLabel.text = "YOU ARE OUT OF TIME!";
 			freeMovesLabel.text = "GET " + 15.ToString() + " FREE SECONDS";
 			buyMovesLabel.text = "BUY " + 45.ToString() + " MORE SECONDS";
-			buyCostLabel.text = 10.ToString();
+			buyCostLabel.text = CurrencyManager.EXTRA_TIME_COST.ToString();
 		}else if(limitType == LimitType.Fire) {
 			titleLabel.text = "TOO MUCH FIRE!";
 			// 0.5f times 100 formatted with "0" gives "50", matching the 0.5f passed to
 			// ClearFireAndPlayOn in FreeMoves.
 			freeMovesLabel.text = "CLEAR " + (0.5f * 100).ToString("0") + "% OF FIRE FOR FREE";
 			buyMovesLabel.text = "CLEAR ALL FIRE";
-			buyCostLabel.text = 10.ToString();
+			buyCostLabel.text = CurrencyManager.CLEAR_FIRE_COST.ToString();
 		}
 	}
 
