@@ -36,13 +36,13 @@ public class SliderMessage:MonoBehaviour {
 		}
 	}
 
-	void OnSlideOut(UITweener obj) {
+	void OnSlideOut(UITweener tween) {
 		slideReturn.enabled = true;
 		slideReturn.Reset();
 		slideReturn.Play(true);
 	}
 
-	void OnSlideReturn (UITweener obj) {
+	void OnSlideReturn (UITweener tween) {
 		mAnimating = false;
 	}
 

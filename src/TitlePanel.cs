@@ -21,9 +21,9 @@ public class TitlePanel:MonoBehaviour {
 		// The cheat button and cheat menu are created only in development builds, and the button
 		// is pointed at the menu.
 		if(Debug.isDebugBuild) {
-			GameObject cheatButtonButton = NGUITools.AddChild(transform.parent.gameObject, cheatButtonPrefab, true);
+			GameObject cheatButton = NGUITools.AddChild(transform.parent.gameObject, cheatButtonPrefab, true);
 			GameObject cheatMenu = NGUITools.AddChild(transform.parent.gameObject, cheatMenuPrefab, true);
-			cheatButtonButton.GetComponent<UIButtonMessage>().target = cheatMenu;
+			cheatButton.GetComponent<UIButtonMessage>().target = cheatMenu;
 		}
 		
 		// GameLaunched persists across scene loads, so only the first title visit of a run logs a

@@ -103,7 +103,7 @@ public class WorldMap : MonoBehaviour
 					}
 				}
 			}
-			MapNode curNode = null;
+			MapNode lastPlayedNode = null;
 			// MapID 0 means no node was found for that level, so the marker is placed directly
 			// instead.
 			if( playerMarkerLevelFromMap > 0 && playerMarkerLevelToMap > 0 ) {
@@ -130,7 +130,7 @@ public class WorldMap : MonoBehaviour
 					}	
 					
 					if( SceneManager.Instance.LastLevelPlayed != -1 && SceneManager.Instance.LastLevelPlayed != HighestLevelFinished && node.levelID == SceneManager.Instance.LastLevelPlayed ) {
-						curNode = node;
+						lastPlayedNode = node;
 					}
 					
 				}
@@ -142,11 +142,11 @@ public class WorldMap : MonoBehaviour
 			
 			// Scrolls the map so the marker, or the last level played when it is not the newest,
 			// sits at the left edge.
-			if( curNode == null ) {
+			if( lastPlayedNode == null ) {
 				this.transform.localPosition = new Vector3( playerMarker.transform.localPosition.x * -1, this.transform.localPosition.y, this.transform.localPosition.z );
 			} else {
-				Vector3 curNodePosition = this.transform.InverseTransformPoint( curNode.transform.position );
-				this.transform.localPosition = new Vector3( curNodePosition.x * -1, this.transform.localPosition.y, this.transform.localPosition.z );
+				Vector3 lastPlayedNodePosition = this.transform.InverseTransformPoint( lastPlayedNode.transform.position );
+				this.transform.localPosition = new Vector3( lastPlayedNodePosition.x * -1, this.transform.localPosition.y, this.transform.localPosition.z );
 			}
 			
 		}
@@ -166,7 +166,7 @@ public class WorldMap : MonoBehaviour
 		
 		AudioController.Main.PlayMusic("map_music");
 		
-		if(SaveData.Lives < 5){
+		if(SaveData.Lives < SaveData.LIFE_MAXIMUM){
 			NotificationManager.Instance.ScheduleNotification(NotificationManager.NotificationType.FullLives);
 		}
 
@@ -203,11 +203,11 @@ public class WorldMap : MonoBehaviour
 		return ShouldEdgeBounce( this.transform.localPosition );
 	}
 	
-	public int ShouldEdgeBounce( Vector3 v3 ) {
+	public int ShouldEdgeBounce( Vector3 position ) {
 		if(mapWidth == 0){
 			return 0;
 		}
-		float pos = v3.x;
+		float pos = position.x;
 		// Screen width expressed in UI units for a 960-high root.
 		float screenWidth = (float)Screen.width / Screen.height * 960.0f;
 		// Half of the amount the page is wider than the screen; it goes negative when the screen

@@ -37,13 +37,13 @@ public class ZombieMadness:MonoBehaviour {
 		this.slideOut.Play(true);
 	}
 	
-	void OnSlideOut(UITweener obj) {
+	void OnSlideOut(UITweener tween) {
 		slideReturn.enabled = true;
 		slideReturn.Reset();
 		slideReturn.Play(true);
 	}
 	
-	void OnSlideReturn (UITweener obj) {
+	void OnSlideReturn (UITweener tween) {
 		M3Board.Main.TriggerPostgameCascade(madness_factor);
 	}
 
