@@ -36,7 +36,7 @@ public class MapBoardInput : MonoBehaviour
 	/// <summary>
 	/// Virtual screen width at 960 height, e.g. 640x960 gives 640 and 1080x1920 gives 540.
 	/// </summary>
-	private float					mAdjustedScreenWidth			= (float)Screen.width / (float)Screen.height * 960f;
+	private float					mAdjustedScreenWidth			= (float)Screen.width / Screen.height * 960f;
 	private BetterList<FingerGestures.Finger>	mFingerList;
 	private bool					mIsPinching						= false;
 	private float					mInitialScale;
@@ -211,8 +211,8 @@ public class MapBoardInput : MonoBehaviour
 
 	private Vector2 GetDragDirection(Vector2 startPosition, Vector2 endPosition)
 	{
-		Vector2	dms	= endPosition - startPosition;
-		return (Vector2.right * dms.x / Mathf.Abs(dms.x));
+		Vector2	delta	= endPosition - startPosition;
+		return (Vector2.right * delta.x / Mathf.Abs(delta.x));
 	}
 
 	private Vector2 GetDragDistance(Vector2 startPosition, Vector2 endPosition)

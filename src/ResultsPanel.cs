@@ -139,8 +139,7 @@ public class ResultsPanel:MonoBehaviour {
 	
 	void EnableStar(GameObject star) {
 		NGUITools.SetActive(star, true);
-		Animator starAnimator = star.GetComponent<Animator>();
-		starAnimator.Play("star_grow");
+		star.GetComponent<Animator>().Play("star_grow");
 		AudioController.Main.PlaySound("star_earned");
 	}
 	
