@@ -7,8 +7,8 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 14 and 15, the analytics of 16 and the review prompt of 11: ads, the lives-full
-/// notification, events and the session log, the review prompt, through their stand-ins.
+/// Ads, the lives-full notification, analytics events and the session log, and the review
+/// prompt, through their stand-ins.
 /// </summary>
 public class AdsTests
 {

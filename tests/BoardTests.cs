@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Job 6: match-3 play on the level's board, from the map and on boards laid out through
+/// Match-3 play on the level's board, from the map and on boards laid out through
 /// Puzzle.Main (Dump rows are the board's rows; see Puzzle for the letters).
 /// </summary>
 public class BoardTests

@@ -4,7 +4,7 @@ using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
-// Jobs 9 and 10: the level's end, lives, coins and the store, played through the start.
+// The level's end, lives, coins and the store, played through the start.
 public class EconomyTests
 {
 	const string MAP = "Map/WorldMap/";

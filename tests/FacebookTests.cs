@@ -7,7 +7,7 @@ using Xunit;
 using State = FacebookManager.FacebookState;
 
 /// <summary>
-/// Job 13: Facebook through the stand-in, with the shipped example settings (two friends with
+/// Facebook through the stand-in, with the shipped example settings (two friends with
 /// level 1 scores, a gift of a life from Alex and an ask for one from Jo).
 /// </summary>
 public class FacebookTests

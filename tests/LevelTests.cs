@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 using static M3Slot;
 
-/// <summary>Jobs 7 and 8: objectives, limits, hazards, the tutorial and in-level power-ups.</summary>
+/// <summary>Objectives, limits, hazards, the tutorial and in-level power-ups.</summary>
 public class LevelTests
 {
 	const string HUD = "UI Root/Level HUD/", POPUP = "UI Root/BuyPowerUpPopup/Window/ActionButton";

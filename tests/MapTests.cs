@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 3, 4 and 5: the world map, its menu, and a level's panel and start, played through the start.
+/// The world map, its menu, and a level's panel and start, played through the start.
 /// </summary>
 public class MapTests
 {

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 1 (package update), 11 (save and sync), 12 (event packages) and 16 (play log), against
+/// Package updates, save and sync, event packages and the play log, against
 /// the server stand-in started in-process.
 /// </summary>
 public class ServerTests : IDisposable

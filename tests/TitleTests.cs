@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 1, 2 and 17: boot, the title's settings and the back key, played through the start.
+/// Boot, the title's settings and the back key, played through the start.
 /// </summary>
 public class TitleTests
 {
