@@ -214,10 +214,10 @@ public class AdsTests
 					int x2 = x + 1 - d, y2 = y + d;
 					if (y2 > 7 || x2 > 7 || !char.IsLower(rows[y][x]) || !char.IsLower(rows[y2][x2]))
 						continue;
-					char[][] g = rows.Take(8).Select(r => r.ToCharArray()).ToArray();
-					g[y][x] = rows[y2][x2];
-					g[y2][x2] = rows[y][x];
-					if (Line(g, x, y) || Line(g, x2, y2))
+					char[][] grid = rows.Take(8).Select(r => r.ToCharArray()).ToArray();
+					grid[y][x] = rows[y2][x2];
+					grid[y2][x2] = rows[y][x];
+					if (Line(grid, x, y) || Line(grid, x2, y2))
 					{
 						Harness.Do("swipe " + x + " " + y + (d == 0 ? " right" : " down"));
 						Engine.Run(1f);
@@ -228,12 +228,12 @@ public class AdsTests
 		return false;
 	}
 
-	static bool Line(char[][] g, int x, int y)
+	static bool Line(char[][] grid, int x, int y)
 	{
 		Func<int, int, int> run = (dx, dy) =>
 		{
 			int n = 0;
-			for (int xx = x + dx, yy = y + dy; xx >= 0 && yy >= 0 && xx < 8 && yy < 8 && g[yy][xx] == g[y][x]; xx += dx, yy += dy)
+			for (int xx = x + dx, yy = y + dy; xx >= 0 && yy >= 0 && xx < 8 && yy < 8 && grid[yy][xx] == grid[y][x]; xx += dx, yy += dy)
 				n++;
 			return n;
 		};

@@ -43,8 +43,8 @@ public class BoardTests
 		// a line of 3: nothing; of 5: Super; L and T: Ghost at the crossing; of 4: the line special.
 		Assert.Equal("3:- 5:Super@2,2 5:Ghost@3,5 5:Ghost@0,6 4:None@7,2", found);
 		// A swapped slot in the match takes the special.
-		MatchInfo l = board.CheckForMatches(board.GetSlot(2, 6), null).ToArray().Single(m => m.slots.Contains(board.GetSlot(2, 6)));
-		Assert.Same(board.GetSlot(2, 6), l.specialSlot);
+		MatchInfo lShape = board.CheckForMatches(board.GetSlot(2, 6), null).ToArray().Single(m => m.slots.Contains(board.GetSlot(2, 6)));
+		Assert.Same(board.GetSlot(2, 6), lShape.specialSlot);
 	}
 
 	[Fact]
@@ -171,15 +171,15 @@ public class BoardTests
 	/// </summary>
 	static string Follow(string hint)
 	{
-		int[][] p = hint.Substring(5).Trim().Split(' ').Select(c => c.Split(',').Select(int.Parse).ToArray()).ToArray();
+		int[][] pieces = hint.Substring(5).Trim().Split(' ').Select(c => c.Split(',').Select(int.Parse).ToArray()).ToArray();
 		string[] names = { "right", "left", "down", "up" };
 		int[] dx = { 1, -1, 0, 0 }, dy = { 0, 0, 1, -1 };
 		for (int d = 0; d < 4; d++)
 		{
-			int[] xs = { p[0][0] + dx[d], p[1][0], p[2][0] }, ys = { p[0][1] + dy[d], p[1][1], p[2][1] };
+			int[] xs = { pieces[0][0] + dx[d], pieces[1][0], pieces[2][0] }, ys = { pieces[0][1] + dy[d], pieces[1][1], pieces[2][1] };
 			if ((xs.Distinct().Count() == 1 && ys.Max() - ys.Min() == 2 && ys.Distinct().Count() == 3) ||
 				(ys.Distinct().Count() == 1 && xs.Max() - xs.Min() == 2 && xs.Distinct().Count() == 3))
-				return "swipe " + p[0][0] + " " + p[0][1] + " " + names[d];
+				return "swipe " + pieces[0][0] + " " + pieces[0][1] + " " + names[d];
 		}
 		return hint;
 	}

@@ -284,21 +284,21 @@ public class EconomyTests
 	static string FindMove()
 	{
 		string dump = M3Board.Main.Dump();
-		int w = dump.IndexOf('\n') + 1;
-		char[] g = dump.Substring(0, (dump + "overlay").IndexOf("overlay")).ToCharArray();
-		for (int i = 0; i < g.Length; i++)
-			foreach (int d in new[] { 1, w })
-				if ((d == w || i % w < w - 2) && i + d < g.Length && Lines(g, i, i + d, w))
-					return "swipe " + i % w + " " + i / w + (d == 1 ? " right" : " down");
+		int width = dump.IndexOf('\n') + 1;
+		char[] grid = dump.Substring(0, (dump + "overlay").IndexOf("overlay")).ToCharArray();
+		for (int i = 0; i < grid.Length; i++)
+			foreach (int d in new[] { 1, width })
+				if ((d == width || i % width < width - 2) && i + d < grid.Length && Lines(grid, i, i + d, width))
+					return "swipe " + i % width + " " + i / width + (d == 1 ? " right" : " down");
 		return null;
 	}
 
-	static bool Lines(char[] g, int a, int b, int w)
+	static bool Lines(char[] grid, int first, int second, int width)
 	{
-		char[] s = (char[])g.Clone();
-		s[a] = g[b];
-		s[b] = g[a];
-		return Regex.IsMatch(new string(s), "([agowfr])\\1\\1|([agowfr])(.{" + (w - 1) + "}\\2){2}", RegexOptions.Singleline);
+		char[] swapped = (char[])grid.Clone();
+		swapped[first] = grid[second];
+		swapped[second] = grid[first];
+		return Regex.IsMatch(new string(swapped), "([agowfr])\\1\\1|([agowfr])(.{" + (width - 1) + "}\\2){2}", RegexOptions.Singleline);
 	}
 
 	// A fresh launch with a fixed board.

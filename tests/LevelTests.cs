@@ -263,17 +263,17 @@ public class LevelTests
 	// Swipes the first two neighbours whose swap makes a line of three or fires a special.
 	static void Swap()
 	{
-		M3Board b = M3Board.Main;
+		M3Board board = M3Board.Main;
 		for (int y = 0; y < 8; y++)
 			for (int x = 0; x < 8; x++)
 				for (int d = 0; d < 2; d++)
 				{
-					M3Slot s = b.GetSlot(x, y), t = b.GetSlot(x + 1 - d, y + d);
-					Func<M3Slot, bool> gem = q => q != null && (b.DoSlotsMatch(q, q) || Fires(q));
-					if (!gem(s) || !gem(t) || !b.CheckForValidSwap(s, t))
+					M3Slot slot = board.GetSlot(x, y), neighbour = board.GetSlot(x + 1 - d, y + d);
+					Func<M3Slot, bool> gem = q => q != null && (board.DoSlotsMatch(q, q) || Fires(q));
+					if (!gem(slot) || !gem(neighbour) || !board.CheckForValidSwap(slot, neighbour))
 						continue;
-					Func<int, int, M3Slot> at = (i, j) => { M3Slot q = b.GetSlot(i, j); return q == s ? t : q == t ? s : q; };
-					if (!Fires(s) && !Fires(t) && !Lines(b, at, x, y) && !Lines(b, at, x + 1 - d, y + d))
+					Func<int, int, M3Slot> at = (i, j) => { M3Slot q = board.GetSlot(i, j); return q == slot ? neighbour : q == neighbour ? slot : q; };
+					if (!Fires(slot) && !Fires(neighbour) && !Lines(board, at, x, y) && !Lines(board, at, x + 1 - d, y + d))
 						continue;
 					Harness.Do("swipe " + x + " " + y + (d == 0 ? " right" : " down"));
 					Idle();
@@ -285,12 +285,12 @@ public class LevelTests
 	// Supers, Platinums and Ammos go off when swapped with any gem.
 	static bool Fires(M3Slot slot) { return "SPM".IndexOf(M3Board.LegendChar(slot)) >= 0; }
 
-	static bool Lines(M3Board b, Func<int, int, M3Slot> at, int x, int y)
+	static bool Lines(M3Board board, Func<int, int, M3Slot> at, int x, int y)
 	{
 		Func<int, int, int> run = (dx, dy) =>
 		{
 			int n = 0;
-			while (n < 2 && at(x + dx * (n + 1), y + dy * (n + 1)) is M3Slot o && b.DoSlotsMatch(at(x, y), o))
+			while (n < 2 && at(x + dx * (n + 1), y + dy * (n + 1)) is M3Slot other && board.DoSlotsMatch(at(x, y), other))
 				n++;
 			return n;
 		};

@@ -260,12 +260,12 @@ public class ServerTests : IDisposable
 			for (int x = 0; x < size; ++x)
 				for (int d = 0; d < 2; ++d)
 				{
-					int u = x + 1 - d, v = y + d;
-					if (u >= size || v >= size)
+					int x2 = x + 1 - d, y2 = y + d;
+					if (x2 >= size || y2 >= size)
 						continue;
-					char[][] c = rows.Take(size).Select(r => r.ToCharArray()).ToArray();
-					(c[y][x], c[v][u]) = (c[v][u], c[y][x]);
-					if (Line(c, x, y) || Line(c, u, v))
+					char[][] grid = rows.Take(size).Select(r => r.ToCharArray()).ToArray();
+					(grid[y][x], grid[y2][x2]) = (grid[y2][x2], grid[y][x]);
+					if (Line(grid, x, y) || Line(grid, x2, y2))
 					{
 						Harness.Do("swipe " + x + " " + y + (d == 0 ? " right" : " down"));
 						return;
@@ -273,16 +273,16 @@ public class ServerTests : IDisposable
 				}
 	}
 
-	static bool Line(char[][] c, int x, int y)
+	static bool Line(char[][] grid, int x, int y)
 	{
-		char k = c[y][x];
+		char piece = grid[y][x];
 		Func<int, int, int> run = (dx, dy) =>
 		{
 			int n = 1;
-			while (x + n * dx >= 0 && y + n * dy >= 0 && x + n * dx < c.Length && y + n * dy < c.Length && c[y + n * dy][x + n * dx] == k)
+			while (x + n * dx >= 0 && y + n * dy >= 0 && x + n * dx < grid.Length && y + n * dy < grid.Length && grid[y + n * dy][x + n * dx] == piece)
 				++n;
 			return n - 1;
 		};
-		return "afgorw".IndexOf(k) >= 0 && (run(1, 0) + run(-1, 0) >= 2 || run(0, 1) + run(0, -1) >= 2);
+		return "afgorw".IndexOf(piece) >= 0 && (run(1, 0) + run(-1, 0) >= 2 || run(0, 1) + run(0, -1) >= 2);
 	}
 }
