@@ -159,16 +159,16 @@ public static class LevelScene
 
 		// Out of moves / time / too much fire.
 		GameObject preResults = Node("PreResults Panel", ui, false);
-		PreResultsPanel pre = preResults.AddComponent<PreResultsPanel>();
-		pre.titleLabel = Label(preResults, "Title", string.Empty);
+		PreResultsPanel preResultsPanel = preResults.AddComponent<PreResultsPanel>();
+		preResultsPanel.titleLabel = Label(preResults, "Title", string.Empty);
 		GameObject freeButton = Button(preResults, "Free Moves Button", preResults, "FreeMoves", null);
-		pre.freeMovesButton = freeButton.AddComponent<UIButton>();
-		pre.freeMovesLabel = freeButton.transform.Find("Label").GetComponent<UILabel>();
+		preResultsPanel.freeMovesButton = freeButton.AddComponent<UIButton>();
+		preResultsPanel.freeMovesLabel = freeButton.transform.Find("Label").GetComponent<UILabel>();
 		GameObject buyButton = Button(preResults, "Buy Moves Button", preResults, "PlayOn", null);
-		pre.buyMovesLabel = buyButton.transform.Find("Label").GetComponent<UILabel>();
-		pre.buyCostLabel = Label(buyButton, "Cost", string.Empty);
+		preResultsPanel.buyMovesLabel = buyButton.transform.Find("Label").GetComponent<UILabel>();
+		preResultsPanel.buyCostLabel = Label(buyButton, "Cost", string.Empty);
 		Button(preResults, "Done Button", preResults, "EndGame", "DONE");
-		controller.preResultsPanel = pre;
+		controller.preResultsPanel = preResultsPanel;
 
 		// Results, with the loot box and the friends' leaderboard.
 		GameObject noLives = OverworldScene.BuildGetMoreLives(ui).gameObject;

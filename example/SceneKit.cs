@@ -73,9 +73,6 @@ public static class SceneKit
 	}
 
 	/// <summary>
-	/// The UI camera: one UI unit is one screen pixel.
-	/// </summary>
-	/// <summary>
 	/// Help pages with Next and Close: a popup whose TutorialPanel steps through one page a text.
 	/// </summary>
 	public static GameObject Help(GameObject root, string name, string picturePrefix, string[] texts)
@@ -95,6 +92,9 @@ public static class SceneKit
 		return help;
 	}
 
+	/// <summary>
+	/// The UI camera: one UI unit is one screen pixel.
+	/// </summary>
 	public static Camera Camera(GameObject root)
 	{
 		Camera camera = Child<Camera>(root, "Camera");
