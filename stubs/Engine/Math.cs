@@ -134,11 +134,11 @@ namespace UnityEngine
 			set { this = Euler(value); }
 		}
 
-		static float Wrap(float a)
+		static float Wrap(float degrees)
 		{
-			a = a % 360f + 0f;
-			if (a < 0f) a += 360f;
-			return a >= 359.9995f ? 0f : a;
+			degrees = degrees % 360f + 0f;
+			if (degrees < 0f) degrees += 360f;
+			return degrees >= 359.9995f ? 0f : degrees;
 		}
 
 		public static Quaternion operator *(Quaternion a, Quaternion b)
