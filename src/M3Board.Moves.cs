@@ -358,7 +358,7 @@ public partial class M3Board : MonoBehaviour
 				currentCandidates = GetCandidateSlots();
 				// The post-increment lets twelve reshuffles run before the limit is hit. The break
 				// then leaves the board without a move, and the outcome is decided by the failure
-				// call above.
+				// call below.
 				if (currentCandidates.size == 0 && attempts++ > 10)
 				{
 					if (hasFire)
